@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Agent.AutoUpdater
+{
+    public interface IUpdateInstaller
+    {
+        Task<bool> UpdateAgent();
+    }
+}
