@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Net.Http.Formatting;
 using System.Threading.Tasks;
 using FrontIT.Monads;
-using Microsoft.Runtime.CompilerServices;
 
 namespace _valrevel.ModelsDirectory.Api.Client
 {

@@ -7,7 +7,7 @@ namespace Agent.AutoUpdater
     /// AppFileURL element maps onto DownloadUrl.
     /// </summary>
     [DataContract(Name = "VersionConfig", Namespace = "")]
-    public class VersionDetails
+    public class AgentUpdate
     {
         /// <summary>
         /// URL to the file that should be downloaded.

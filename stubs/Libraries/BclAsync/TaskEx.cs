@@ -1,0 +1,10 @@
+// Stand-in for Microsoft.Bcl.Async's TaskEx (not served): hands on to the framework's Task.
+using System.Threading.Tasks;
+
+namespace System.Threading.Tasks
+{
+    public static class TaskEx
+    {
+        public static Task<TResult> FromResult<TResult>(TResult result) => Task.FromResult(result);
+    }
+}
