@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Runtime.Serialization;
 using Agent.Data.Helpers;
 
@@ -13,7 +14,7 @@ namespace Agent.Data.CollectedData
 	/// </summary>
 	[DataContract (Name = "PolledPrinter", Namespace = "Agent")]
 	[KnownType (typeof (IPAddress))]
-	public class PolledPrinter
+	public class PrinterPollResult
 	{
 		/// <summary>
 		/// Primary key.
@@ -37,6 +38,43 @@ namespace Agent.Data.CollectedData
 		/// Tracks which poll each printer was collected from.
 		/// </summary>
 		public long? PollId { get; set; }
+
+		/// <summary>
+		/// Address the printer was polled at.
+		/// </summary>
+		[DataMember]
+		public IPAddress IpAddress { get; private set; }
+
+		/// <summary>
+		/// SNMP community the printer was polled with.
+		/// </summary>
+		[DataMember]
+		public string Community { get; private set; }
+
+		/// <summary>
+		/// MAC address read from the printer; PhysicalAddress.None when unknown. Serialized as its bytes.
+		/// </summary>
+		[IgnoreDataMember]
+		public PhysicalAddress MacAddress
+		{
+			get { return _macAddressData == null ? PhysicalAddress.None : new PhysicalAddress (_macAddressData); }
+			set { _macAddressData = value?.GetAddressBytes (); }
+		}
+
+		[DataMember (Name = "MacAddressData")]
+		private byte[] _macAddressData;
+
+		/// <summary>
+		/// sysObjectID of the device, without the leading dot.
+		/// </summary>
+		[DataMember]
+		public string SysObjectId { get; set; }
+
+		/// <summary>
+		/// Key of the printer model the device was resolved to.
+		/// </summary>
+		[DataMember]
+		public string PrinterKey { get; set; }
 
 		/// <summary>
 		/// Name of the printer, mapped to the Extended.System.Name OID.
@@ -260,25 +298,25 @@ namespace Agent.Data.CollectedData
 		/// Black toner level as a percent, mapped to the Extended.SupplyPercent.Black OID.
 		/// </summary>
 		[DataMember]
-		public long? TonerLevelBlack { get; set; }
+		public MeterReading<int> TonerLevelBlack { get; set; }
 
 		/// <summary>
 		/// Cyan toner level as a percent, mapped to the Extended.SupplyPercent.Cyan OID.
 		/// </summary>
 		[DataMember]
-		public long? TonerLevelCyan { get; set; }
+		public MeterReading<int> TonerLevelCyan { get; set; }
 
 		/// <summary>
 		/// Magenta toner level as a percent, mapped to the Extended.SupplyPercent.Magenta OID.
 		/// </summary>
 		[DataMember]
-		public long? TonerLevelMagenta { get; set; }
+		public MeterReading<int> TonerLevelMagenta { get; set; }
 
 		/// <summary>
 		/// Yellow toner level as a percent, mapped to the Extended.SupplyPercent.Yellow OID.
 		/// </summary>
 		[DataMember]
-		public long? TonerLevelYellow { get; set; }
+		public MeterReading<int> TonerLevelYellow { get; set; }
 
 		/// <summary>
 		/// This meter is designed to track the primary use of the printer, letters, paper under or equal to 8.5x11inch and A4.
@@ -371,56 +409,56 @@ namespace Agent.Data.CollectedData
 		/// Mapped to the Extended.Key.Black OID.
 		/// </summary>
 		[DataMember]
-		public long? TonerMaxCapacityBlack { get; set; }
+		public MeterReading<int> TonerMaxCapacityBlack { get; set; }
 
 		/// <summary>
 		/// Printed pages counted on white plastic tray paper (press 'Types and Sizes' on control panel as well).
 		/// Mapped to the Extended.Key.Cyan OID.
 		/// </summary>
 		[DataMember]
-		public long? TonerMaxCapacityCyan { get; set; }
+		public MeterReading<int> TonerMaxCapacityCyan { get; set; }
 
 		/// <summary>
 		/// This meter tracks pages printed on white plastic tray paper (press 'Types and Sizes' on control panel as well).
 		/// Mapped to the Extended.Key.Magenta OID.
 		/// </summary>
 		[DataMember]
-		public long? TonerMaxCapacityMagenta { get; set; }
+		public MeterReading<int> TonerMaxCapacityMagenta { get; set; }
 
 		/// <summary>
 		/// Printed pages counted on white plastic tray paper (press 'Types and Sizes' on control panel as well).
 		/// Mapped to the Extended.Key.Yellow page count.
 		/// </summary>
 		[DataMember]
-		public long? TonerMaxCapacityYellow { get; set; }
+		public MeterReading<int> TonerMaxCapacityYellow { get; set; }
 
 		/// <summary>
 		/// In device millimeters of black toner left in device.
 		/// Mapped to the Extended.SupplyPages.Black OID.
 		/// </summary>
 		[DataMember]
-		public long? TonerRemainingPagesBlack { get; set; }
+		public MeterReading<int> TonerRemainingPagesBlack { get; set; }
 
 		/// <summary>
 		/// In device millimeters of cyan toner left in device.
 		/// Mapped to the Extended.SupplyPages.Cyan OID.
 		/// </summary>
 		[DataMember]
-		public long? TonerRemainingPagesCyan { get; set; }
+		public MeterReading<int> TonerRemainingPagesCyan { get; set; }
 
 		/// <summary>
 		/// In device millimeters of magenta toner left in device.
 		/// Mapped to the Extended.SupplyPages.Magenta OID.
 		/// </summary>
 		[DataMember]
-		public long? TonerRemainingPagesMagenta { get; set; }
+		public MeterReading<int> TonerRemainingPagesMagenta { get; set; }
 
 		/// <summary>
 		/// In device millimeters of yellow toner left in device.
 		/// Mapped to the Extended.SupplyPages.Yellow OID.
 		/// </summary>
 		[DataMember]
-		public long? TonerRemainingPagesYellow { get; set; }
+		public MeterReading<int> TonerRemainingPagesYellow { get; set; }
 
 		/// <summary>
 		/// This meter is designed to track prints from A4 and A3 sized paper, in an alternative manner to differentiate
@@ -476,7 +514,7 @@ namespace Agent.Data.CollectedData
 		public List<PrinterAlert> Alerts { get; set; }
 
 		/// <summary>
-		/// Members from here through Custom2Total are not copied by the copying constructor and are
+		/// Members from here through Custom2Total are not copied by the (Poll, DiscoveredPrinter, src) constructor and are
 		/// not checked by HasAnyMeterCollected.
 		/// </summary>
 		[DataMember]
@@ -545,7 +583,7 @@ namespace Agent.Data.CollectedData
 		/// Non-nullable, so an unset Technology reads as 0 rather than null.
 		/// </summary>
 		[DataMember]
-		public long Technology { get; set; }
+		public int Technology { get; set; }
 		/// <summary>
 		/// Not serialized; it is derived from Technology on every read. Returns "N/A" for any
 		/// Technology value that has no entry in Identifiers.PrinterTechnology.
@@ -626,7 +664,7 @@ namespace Agent.Data.CollectedData
 		/// Builds a record from ids alone, so Discovery stays null. Code that reads Discovery needs
 		/// a record built by the constructor that takes the DiscoveredPrinter.
 		/// </summary>
-		public PolledPrinter (long? plId, long? discoveredPrinterId)
+		public PrinterPollResult (long? plId, long? discoveredPrinterId)
 		{
 			// PollId has no [DataMember], so it is not carried through serialization, while
 			// DiscoveryId is.
@@ -646,7 +684,7 @@ namespace Agent.Data.CollectedData
 		/// <summary>
 		/// poll and discovery must be non-null, since both are dereferenced.
 		/// </summary>
-		public PolledPrinter (Poll poll, DiscoveredPrinter discovery)
+		public PrinterPollResult (Poll poll, DiscoveredPrinter discovery)
 		{
 			PollId = poll.Id;
 			// DiscoveryId holds the value of discovery.Id taken at this moment. Discovery and
@@ -664,13 +702,83 @@ namespace Agent.Data.CollectedData
 		/// <summary>
 		/// Chains to the poll/discovery constructor first, so Id stays unset and Alerts stays null.
 		/// Supplies, InputTrays, OutputTrays and Covers start empty rather than being copied from
-		/// src. Only the members assigned below carry over; PrintBwImpressions, the PrintColorLevel
+		/// src. Only the members assigned in CopyMeters carry over; PrintBwImpressions, the PrintColorLevel
 		/// meters, PrintImpressionsTotal and every member from PageCount through Custom2Total keep
 		/// their defaults. src, poll and discovery must all be non-null, since each is
 		/// dereferenced.
 		/// </summary>
-		public PolledPrinter (Poll poll, DiscoveredPrinter discovery, PolledPrinter src)
+		public PrinterPollResult (Poll poll, DiscoveredPrinter discovery, PrinterPollResult src)
 			: this (poll, discovery)
+		{
+			CopyMeters (src);
+		}
+
+		/// <summary>
+		/// A new result of one poll of one printer; lists start empty, Alerts stays null.
+		/// </summary>
+		public PrinterPollResult (long pollId, long discoveredPrinterId, IPAddress ipAddress, string community)
+			: this (pollId, (long?) discoveredPrinterId)
+		{
+			IpAddress = ipAddress;
+			Community = community;
+		}
+
+		/// <summary>
+		/// Stands in for a failed poll: carries over every value of last (meters, toners, identity, MAC,
+		/// supplies, trays, covers, alerts and MeterTime, which so keeps the time of the reading) under the
+		/// new poll and discovery ids, address and community. Id stays unset; the lists are copied.
+		/// </summary>
+		public PrinterPollResult (long pollId, long discoveredPrinterId, IPAddress ipAddress, string community, PrinterPollResult last)
+			: this (pollId, discoveredPrinterId, ipAddress, community)
+		{
+			CopyMeters (last);
+			MacAddress = last.MacAddress;
+			SysObjectId = last.SysObjectId;
+			PrinterKey = last.PrinterKey;
+			PrintBwImpressions = last.PrintBwImpressions;
+			PrintColorLevel1 = last.PrintColorLevel1;
+			PrintColorLevel2 = last.PrintColorLevel2;
+			PrintColorLevel3 = last.PrintColorLevel3;
+			PrintImpressionsTotal = last.PrintImpressionsTotal;
+			PageCount = last.PageCount;
+			PowerOnCount = last.PowerOnCount;
+			SysUptime = last.SysUptime;
+			DeviceStatus = last.DeviceStatus;
+			PrinterStatus = last.PrinterStatus;
+			A3FaxBw = last.A3FaxBw;
+			A3FaxColor = last.A3FaxColor;
+			A3FaxMonoOr2Color = last.A3FaxMonoOr2Color;
+			A3ScanBw = last.A3ScanBw;
+			A3ScanColor = last.A3ScanColor;
+			A3ScanMonoOr2Color = last.A3ScanMonoOr2Color;
+			A3CopyMonoOr2Color = last.A3CopyMonoOr2Color;
+			A3PrintMonoOr2Color = last.A3PrintMonoOr2Color;
+			ScanFaxBw = last.ScanFaxBw;
+			ScanFaxColor = last.ScanFaxColor;
+			ScanFaxMonoOr2Color = last.ScanFaxMonoOr2Color;
+			PrintMonoOr2Color = last.PrintMonoOr2Color;
+			CopyMonoOr2Color = last.CopyMonoOr2Color;
+			FaxMonoOr2Color = last.FaxMonoOr2Color;
+			ScanMonoOr2Color = last.ScanMonoOr2Color;
+			Custom1Bw = last.Custom1Bw;
+			Custom12Color = last.Custom12Color;
+			Custom1Color = last.Custom1Color;
+			Custom1Total = last.Custom1Total;
+			Custom2Bw = last.Custom2Bw;
+			Custom22Color = last.Custom22Color;
+			Custom2Color = last.Custom2Color;
+			Custom2Total = last.Custom2Total;
+			SetSupplies (last.Supplies ?? new List<PrinterSupply> ());
+			SetInputTrays (last.InputTrays ?? new List<PrinterInputTray> ());
+			SetOutputTrays (last.OutputTrays ?? new List<PrinterOutputTray> ());
+			SetCovers (last.Covers ?? new List<PrinterCover> ());
+			Alerts = last.Alerts == null ? null : new List<PrinterAlert> (last.Alerts);
+		}
+
+		/// <summary>
+		/// The values the copying constructors share; see the constructor's remarks for what is left out.
+		/// </summary>
+		private void CopyMeters (PrinterPollResult src)
 		{
 			Name = src.Name;
 			Manufacturer = src.Manufacturer;

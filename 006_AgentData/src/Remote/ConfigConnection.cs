@@ -3,7 +3,6 @@ namespace Agent.Data.Remote {
   using System;
 
   using System.Runtime.Serialization;
-  using Agent.Data.Local;
 
   /// <summary>
   /// Serialized as "ServiceConnection" in namespace "Agent"; changing either breaks reading
