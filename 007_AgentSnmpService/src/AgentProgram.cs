@@ -36,11 +36,20 @@ namespace Agent.SnmpService
             var bootstrapper = new Bootstrapper(featureProfile);
             var application = bootstrapper.BuildApplication(SystemSettings.DataDirectory, (environmentSettings, @interface) => new NamedPipeAgentControlPanel(@interface));
 
-            LogProcessInfo(Log);
+            try
+            {
+                LogProcessInfo(Log);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono has no Windows identity behind WindowsIdentity.User.
+                Log.Info("Not windows identity");
+            }
 
             // From a console the agent runs in-process until Ctrl+X. Otherwise ServiceBase.Run
             // hands control to the service manager and blocks until the service stops.
-            if (Environment.UserInteractive)
+            // Mono reports no interactive session, so a terminal is told by its console there.
+            if (Environment.UserInteractive || (Type.GetType("Mono.Runtime") != null && !Console.IsInputRedirected))
             {
                 InteractiveRun(application);
             }

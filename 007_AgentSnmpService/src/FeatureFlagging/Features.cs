@@ -8,5 +8,6 @@ namespace Agent.SnmpService.FeatureFlagging
         public static readonly Feature CreateAccount = new Feature("CreateAccount");
         public static readonly Feature Standalone = new Feature("Standalone");
         public static readonly Feature Setup = new Feature("Setup");
+        public static readonly Feature LocationId = new Feature("LocationId");
     }
 }

@@ -6,5 +6,10 @@ namespace Agent.SnmpService.FeatureFlagging
     public interface IFeatureProfile
     {
         bool HasFeature(Feature feature);
+
+        /// <summary>
+        /// The profile's own instance of the feature, with its value; null when it is off.
+        /// </summary>
+        Feature GetFeature(Feature feature);
     }
 }

@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using Agent.AutoUpdater;
+using Agent.Data.Remote;
+using Agent.SnmpService.AutoUpdates;
+using Agent.SnmpService.FeatureFlagging;
+using Agent.SnmpService.Manager;
+using Agent.SnmpService.Remote;
+using Server.Data.Dto;
+using Shared.Interfaces;
+
+namespace Agent.SnmpService
+{
+	/// <summary>
+	/// Creates the agent's parts and joins them into the application.
+	/// </summary>
+	public class Bootstrapper
+	{
+		private readonly IFeatureProfile _featureProfile;
+
+		public Bootstrapper(IFeatureProfile featureProfile)
+		{
+			_featureProfile = featureProfile;
+		}
+
+		public AgentApplication BuildApplication(string dataDirectory, Func<IEnvironmentSettings, IAgentControlInterface, IAgentControlPanel> controlPanelFactory)
+		{
+			var environmentSettings = new EnvironmentSettings(new KeyValueEnvironmentSettingsStorage(new NiniKeyValueConfiguration(SystemSettings.ConfigurationFilePath)));
+			var database = new SQLiteDatabase(dataDirectory);
+			var profiler = new Manager.Profiler.Profiler();
+			var locationHandlers = new LocationSettingsChangedHandlers();
+
+			var configManager = new ConfigManager(() => CreateAgentConfigService(environmentSettings), locationHandlers);
+			var controlService = new AgentControlService(environmentSettings, configManager);
+
+			return new AgentApplication(environmentSettings, configManager, database,
+				controlPanelFactory(environmentSettings, controlService), new NullAutoUpdateManager(), profiler);
+		}
+
+		private static IAgentConfigService CreateAgentConfigService(IEnvironmentSettings environmentSettings)
+		{
+			throw new NotSupportedException("The server connection is not joined yet");
+		}
+
+		/// <summary>
+		/// Tells every location-driven part of the new location settings, in the order they joined.
+		/// </summary>
+		private class LocationSettingsChangedHandlers : IWhenLocationSettingsChanged
+		{
+			private readonly List<IWhenLocationSettingsChanged> _handlers = new List<IWhenLocationSettingsChanged>();
+
+			public void Add(IWhenLocationSettingsChanged handler)
+			{
+				_handlers.Add(handler);
+			}
+
+			public void LocationSettingsChanged(LocationDto location)
+			{
+				foreach (var handler in _handlers)
+					handler.LocationSettingsChanged(location);
+			}
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Agent.SnmpService
+{
+	public interface IApplication
+	{
+		void Start();
+		void Stop();
+	}
+}

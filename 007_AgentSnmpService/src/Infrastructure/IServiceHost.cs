@@ -1,0 +1,10 @@
+using System;
+
+namespace Agent.Infrastructure
+{
+	public interface IServiceHost : IDisposable
+	{
+		void Open();
+		void Close();
+	}
+}

@@ -1,0 +1,9 @@
+namespace Agent.SnmpService.Manager
+{
+	using Agent.Data.Remote;
+
+	public interface IConfigurationStatusTracker
+	{
+		ConfigurationStatus GetConfigurationStatus();
+	}
+}

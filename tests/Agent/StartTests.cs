@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using Agent.AutoUpdater;
+using Agent.Data.Remote;
+using Agent.SnmpService;
+using Agent.SnmpService.FeatureFlagging;
+using Agent.SnmpService.Manager;
+using Xunit;
+
+namespace Agent.Tests.Agent
+{
+    public class StartTests
+    {
+        static StartTests()
+        {
+            // Standalone keeps the data beside the tests.
+            SystemSettings.SetSettings(true, null);
+        }
+
+        public static AgentApplication Build(out IAgentControlInterface control)
+        {
+            if (File.Exists(SystemSettings.ConfigurationFilePath)) File.Delete(SystemSettings.ConfigurationFilePath);
+            IAgentControlInterface controlInterface = null;
+            var application = new Bootstrapper(new CompositeFeatureProfile(new IFeatureProfile[0]))
+                .BuildApplication(SystemSettings.DataDirectory, (settings, @interface) =>
+                {
+                    controlInterface = @interface;
+                    return new NamedPipeAgentControlPanel(@interface);
+                });
+            control = controlInterface;
+            return application;
+        }
+
+        [Fact]
+        public void The_built_application_starts_with_its_database_and_stops()
+        {
+            var application = Build(out _);
+
+            application.Start();
+            application.Stop();
+
+            Assert.True(File.Exists(Path.Combine(SystemSettings.DataDirectory, "Agent.db")));
+        }
+
+        [Fact]
+        public void Settings_changed_through_the_control_service_are_read_back_from_the_file()
+        {
+            var application = Build(out var control);
+            var settings = AgentSettings.Default;
+            settings.Connection.UseSSL = false;
+            settings.Connection.Proxy = new AgentProxySettings().HttpProxy(new Uri("http://proxy.test:3128/")).WithAuthentication("user", "secret", "domain");
+            settings.Connection.Smtp.SmtpServer = "smtp.test";
+            settings.EnableAutoUpdate = false;
+
+            control.TryChangeSettings(settings);
+
+            var reread = new EnvironmentSettings(new KeyValueEnvironmentSettingsStorage(new NiniKeyValueConfiguration(SystemSettings.ConfigurationFilePath)));
+            Assert.Equal(settings, reread.Settings);
+            Assert.NotEqual(AgentSettings.Default, reread.Settings);
+        }
+    }
+}
