@@ -27,19 +27,25 @@ namespace Agent.SnmpService
 		{
 			var environmentSettings = new EnvironmentSettings(new KeyValueEnvironmentSettingsStorage(new NiniKeyValueConfiguration(SystemSettings.ConfigurationFilePath)));
 			var database = new SQLiteDatabase(dataDirectory);
+			var discoveriesStorage = new SQLiteDiscoveriesStorage(database);
+			var pollingStorage = new SQLitePollingStorage(database);
 			var profiler = new Manager.Profiler.Profiler();
 			var locationHandlers = new LocationSettingsChangedHandlers();
 
 			var configManager = new ConfigManager(() => CreateAgentConfigService(environmentSettings), locationHandlers);
-			var controlService = new AgentControlService(environmentSettings, configManager);
+			var controlService = new AgentControlService(environmentSettings, configManager, settings => new CompositeAgentConfigServiceClient(settings),
+				discoveriesStorage, pollingStorage);
 
 			return new AgentApplication(environmentSettings, configManager, database,
 				controlPanelFactory(environmentSettings, controlService), new NullAutoUpdateManager(), profiler);
 		}
 
+		/// <summary>
+		/// A client of the current settings, so a settings change applies from the next call.
+		/// </summary>
 		private static IAgentConfigService CreateAgentConfigService(IEnvironmentSettings environmentSettings)
 		{
-			throw new NotSupportedException("The server connection is not joined yet");
+			return new CompositeAgentConfigServiceClient(environmentSettings.Settings.Connection);
 		}
 
 		/// <summary>

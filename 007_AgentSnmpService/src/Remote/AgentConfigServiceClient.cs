@@ -52,9 +52,9 @@ namespace Agent.SnmpService.Remote
             return Channel.GetLocationSettings(location);
         }
 
-        public List<PollTaskDefinition> GetReadersFor(string printerKey, string sysObjectId, string agentVersion)
+        public List<PollTaskDefinition> GetReadersFor(string printerKey, string sysObjectId, string agentVersion, Guid? dataCollectorId)
         {
-            return Channel.GetReadersFor(printerKey, sysObjectId, agentVersion);
+            return Channel.GetReadersFor(printerKey, sysObjectId, agentVersion, dataCollectorId);
         }
 
         public Dictionary<string, string> GetVendors()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Acorn.Services;
 using Agent.Data.Remote;
 using Server.Data;
 using Server.Data.Dto;
@@ -52,9 +51,9 @@ namespace Agent.SnmpService.Remote
             _httpAgentConfigServiceClient.UploadLocationPrinterModels(discoveredPrinterModels);
         }
 
-        public List<PollTaskDefinition> GetReadersFor(string printerKey, string sysObjectId, string agentVersion)
+        public List<PollTaskDefinition> GetReadersFor(string printerKey, string sysObjectId, string agentVersion, Guid? dataCollectorId)
         {
-            return _httpAgentConfigServiceClient.GetReadersFor(printerKey, sysObjectId, agentVersion);
+            return _httpAgentConfigServiceClient.GetReadersFor(printerKey, sysObjectId, agentVersion, dataCollectorId);
         }
 
         public Dictionary<string, string> GetVendors()

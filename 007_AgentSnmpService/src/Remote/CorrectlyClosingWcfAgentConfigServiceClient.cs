@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.ServiceModel;
 using System.ServiceModel.Security;
-using Acorn.Services;
 using Agent.AutoUpdater;
 using Agent.Data.Remote;
 using log4net;
@@ -127,9 +126,9 @@ namespace Agent.SnmpService.Remote
             UseServiceClient(c => c.UploadLocationPrinterModels(discoveredPrinterModels));
         }
 
-        public System.Collections.Generic.List<PollTaskDefinition> GetReadersFor(string printerKey, string sysObjectId, string agentVersion)
+        public System.Collections.Generic.List<PollTaskDefinition> GetReadersFor(string printerKey, string sysObjectId, string agentVersion, Guid? dataCollectorId)
         {
-            return UseServiceClient(c => c.GetReadersFor(printerKey, sysObjectId, agentVersion));
+            return UseServiceClient(c => c.GetReadersFor(printerKey, sysObjectId, agentVersion, dataCollectorId));
         }
 
         public System.Collections.Generic.Dictionary<string, string> GetVendors()
