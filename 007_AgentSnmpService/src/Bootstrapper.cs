@@ -32,12 +32,26 @@ namespace Agent.SnmpService
 			var profiler = new Manager.Profiler.Profiler();
 			var locationHandlers = new LocationSettingsChangedHandlers();
 
+			var agentStatus = new Manager.AgentStatus();
+			var modelsRegistry = new ModelsRegistry(SystemSettings.ModelsDirectoryApiEndpoint);
+			var scheduleTimeCalculator = new PeriodicScheduleTimeCalculator();
+			var discoverySchedulers = new DiscoverySchedulerFactory(location => new DiscoveryConfiguration(location, scheduleTimeCalculator),
+				new DefaultDiscoveryFactory(database), discoveriesStorage, profiler, agentStatus, modelsRegistry);
+			var discovery = new RestartSchedulerWhenLocationSettingsChanges(discoverySchedulers.Create);
+			locationHandlers.Add(discovery);
+
+			var reportsSender = new ReportsSenderFactory(environmentSettings, () => CreateAgentConfigService(environmentSettings),
+				new ReportManager(new ViewerReportBuilder(pollingStorage), profiler), pollingStorage, profiler);
+			var reporting = new RestartReportingWhenLocationsSettingsChanges(reportsSender, true, new PeriodicScheduleTimeCalculator());
+			locationHandlers.Add(reporting);
+
 			var configManager = new ConfigManager(() => CreateAgentConfigService(environmentSettings), locationHandlers);
 			var controlService = new AgentControlService(environmentSettings, configManager, settings => new CompositeAgentConfigServiceClient(settings),
-				discoveriesStorage, pollingStorage);
+				discoveriesStorage, pollingStorage, reportsSender, reporting, discovery);
 
 			return new AgentApplication(environmentSettings, configManager, database,
-				controlPanelFactory(environmentSettings, controlService), new NullAutoUpdateManager(), profiler);
+				controlPanelFactory(environmentSettings, controlService),
+				new AutoUpdateManager(new DefaultAutoUpdaterFactory(environmentSettings), SystemSettings.AutoUpdateCheckingInterval), profiler);
 		}
 
 		/// <summary>

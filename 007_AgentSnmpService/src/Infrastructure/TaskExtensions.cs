@@ -37,3 +37,24 @@ namespace Agent
 		}
 	}
 }
+
+namespace Agent.Infrastructure
+{
+	using System;
+	using System.Diagnostics;
+	using System.Threading;
+
+	public static class ThreadExtensions
+	{
+		/// <summary>
+		/// Sleeps the given milliseconds, waking early once the condition holds (checked every
+		/// 100 ms).
+		/// </summary>
+		public static void ThreadSleepWithCondition(this int milliseconds, Func<bool> condition)
+		{
+			var watch = Stopwatch.StartNew();
+			while (watch.ElapsedMilliseconds < milliseconds && !condition())
+				Thread.Sleep((int)Math.Min(100, Math.Max(0, milliseconds - watch.ElapsedMilliseconds)));
+		}
+	}
+}

@@ -1,5 +1,4 @@
 using System.Reflection;
-using Agent.SnmpService.Hosting;
 using Agent.SnmpService.Manager.Discoverer;
 using log4net;
 

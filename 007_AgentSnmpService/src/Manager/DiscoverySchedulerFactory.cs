@@ -2,7 +2,6 @@ using System;
 using Agent.Data;
 using Agent.SnmpService.Manager.Profiler;
 using Server.Data.Dto;
-using Server.Data.Helpers;
 
 namespace Agent.SnmpService.Manager
 {

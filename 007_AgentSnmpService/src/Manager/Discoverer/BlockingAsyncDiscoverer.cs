@@ -113,8 +113,8 @@ namespace Agent.SnmpService.Manager.Discoverer
                         Log.Debug(string.Format("Sending request {0}...", ep));
                         // The new send's callback continues the chain, and the return below leaves
                         // this callback.
-                        Socket.BeginSend(state.Bytes, state.Bytes.Length, ep, SendCallback, request);
-                        DiscoveryResult.BytesSent += state.Bytes.Length;
+                        Socket.BeginSend(request.Bytes, request.Bytes.Length, ep, SendCallback, request);
+                        DiscoveryResult.BytesSent += request.Bytes.Length;
                     }
                     catch (Exception ex)
                     {

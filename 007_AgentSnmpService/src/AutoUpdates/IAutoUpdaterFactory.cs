@@ -1,0 +1,7 @@
+namespace Agent.SnmpService.AutoUpdates
+{
+    public interface IAutoUpdaterFactory
+    {
+        AutoUpdater.AutoUpdater CreateAutoUpdater();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Agent.SnmpService
+{
+	public interface IPeriodicalReportsSender
+	{
+		void Start();
+
+		void Stop();
+	}
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Agent.AutoUpdater;
+using Agent.Data.Remote;
+using Agent.SnmpService;
+using Agent.SnmpService.Manager;
+using Agent.SnmpService.Manager.Profiler;
+using Server.Data;
+using Server.Data.Dto;
+using Xunit;
+
+namespace Agent.Tests.Agent
+{
+    [Collection("stand-ins")]
+    public class DiscoveryTests
+    {
+        private readonly StandIns _standIns;
+
+        public DiscoveryTests(StandIns standIns)
+        {
+            _standIns = standIns;
+        }
+
+        public static AgentApplication StartAtSampleLocation(out IAgentControlInterface control)
+        {
+            var application = StartTests.Build(out control);
+            var settings = AgentSettings.Default;
+            settings.Connection.UseSSL = false;
+            settings.Connection.LocationId = Guid.Parse(StandIns.SampleLocation);
+            settings.EnableAutoUpdate = false;
+            application.Start();
+            control.TryChangeSettings(settings);
+            return application;
+        }
+
+        public static void WaitFor(Func<bool> condition, int seconds = 40)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed.TotalSeconds < seconds, "timed out");
+                Thread.Sleep(500);
+            }
+        }
+
+        [Fact]
+        public void The_started_agent_discovers_the_printers_of_its_location()
+        {
+            var application = StartAtSampleLocation(out var control);
+            try
+            {
+                WaitFor(() => control.GetDiscoveryStatus().PreviousRunAt != null);
+
+                var printers = control.GetDiscoveredDevices().OrderBy(p => p.IpAddress.ToString()).ToList();
+                Assert.Equal(new[] { "127.0.0.2", "127.0.0.3" }, printers.Select(p => p.IpAddress.ToString()));
+                Assert.Equal(new[] { "1.3.6.1.4.1.11.2.3.9.1", "1.3.6.1.4.1.641.1.5.7" }, printers.Select(p => p.SysObjectId));
+                Assert.Equal(new[] { "001B783A5C01", "0021B74D229E" }, printers.Select(p => p.MacAddress.ToString()));
+                Assert.Contains("Lexmark MS521dn", printers[1].PrinterKey);
+                Assert.True(control.GetDiscoveryStatus().NextRunAt > DateTime.Now);
+                Assert.Equal(2, Directory.GetFiles(Path.Combine(_standIns.Store, "models")).Length);
+            }
+            finally
+            {
+                application.Stop();
+            }
+        }
+
+        [Fact]
+        public void A_printer_outside_a_changed_range_is_hidden()
+        {
+            var database = new SQLiteDatabase(Path.Combine(Path.GetTempPath(), "agent-discovery-" + Guid.NewGuid()));
+            database.Open();
+            var storage = new SQLiteDiscoveriesStorage(database);
+            var location = new LocationDto { Discovery = new DiscoverySettings { IpRanges = { "127.0.0.2-127.0.0.4" }, Communities = { "public" }, Frequency = TimeSpan.FromMinutes(1) } };
+
+            Scan(database, storage, location);
+            Assert.Equal(2, storage.GetVisibleDiscoveries().Count);
+
+            location.Discovery.IpRanges[0] = "127.0.0.3-127.0.0.4";
+            Scan(database, storage, location);
+            Assert.Equal("127.0.0.3", storage.GetVisibleDiscoveries().Single().IpAddress.ToString());
+        }
+
+        private static void Scan(IDatabase database, IDiscoveriesStorage storage, LocationDto location)
+        {
+            // Joined as DiscoverySchedulerFactory joins the executor.
+            var channels = new SnmpChannelFactory();
+            new DiscoveryExecutor(new DefaultDiscoveryFactory(database), storage,
+                new DiscoveryConfiguration(location, new PeriodicScheduleTimeCalculator()), new Profiler(),
+                new MacAddressResolver(new NetworkInterfaceSnmpQuery()), new ModelDescriptorResolver(channels), channels,
+                new ModelsRegistry(SystemSettings.ModelsDirectoryApiEndpoint)).RunScan(CancellationToken.None);
+        }
+    }
+}
