@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Agent.AutoUpdater;
 using Agent.Data.Remote;
 using Agent.SnmpService.AutoUpdates;
@@ -40,6 +41,18 @@ namespace Agent.SnmpService
 			var discovery = new RestartSchedulerWhenLocationSettingsChanges(discoverySchedulers.Create);
 			locationHandlers.Add(discovery);
 
+			// The poll table source reads the poll tasks through the configuration that
+			// PollingScannerFactory.Create has just made for the same location.
+			PollingConfiguration pollingConfiguration = null;
+			var pollingSchedulers = new PollingScannerFactory(
+				location => pollingConfiguration = new PollingConfiguration(location, CreateAgentConfigService(environmentSettings), true,
+					scheduleTimeCalculator, environmentSettings.DataCollectorId),
+				pollingStorage, discoveriesStorage, new DefaultPollFactory(database), profiler,
+				() => new CachingPollTableSource(new PollTableSource(pollingConfiguration), SystemSettings.GetPollTableCacheDuration()),
+				agentStatus, modelsRegistry, Assembly.GetExecutingAssembly().GetName().Version.ToString(), environmentSettings);
+			var polling = new RestartSchedulerWhenLocationSettingsChanges(pollingSchedulers.Create);
+			locationHandlers.Add(polling);
+
 			var reportsSender = new ReportsSenderFactory(environmentSettings, () => CreateAgentConfigService(environmentSettings),
 				new ReportManager(new ViewerReportBuilder(pollingStorage), profiler), pollingStorage, profiler);
 			var reporting = new RestartReportingWhenLocationsSettingsChanges(reportsSender, true, new PeriodicScheduleTimeCalculator());
@@ -47,7 +60,7 @@ namespace Agent.SnmpService
 
 			var configManager = new ConfigManager(() => CreateAgentConfigService(environmentSettings), locationHandlers);
 			var controlService = new AgentControlService(environmentSettings, configManager, settings => new CompositeAgentConfigServiceClient(settings),
-				discoveriesStorage, pollingStorage, reportsSender, reporting, discovery);
+				discoveriesStorage, pollingStorage, reportsSender, reporting, discovery, polling);
 
 			return new AgentApplication(environmentSettings, configManager, database,
 				controlPanelFactory(environmentSettings, controlService),

@@ -73,7 +73,7 @@ namespace Agent.SnmpService
 
 		private void Loop(CancellationToken token)
 		{
-			var next = _schedule.GetNext(_lastSuccess, _lastFailure);
+			var next = GetNext();
 			while (!token.IsCancellationRequested)
 			{
 				NextReportAt = next;
@@ -114,7 +114,21 @@ namespace Agent.SnmpService
 					_lastSuccess = attemptAt;
 				else
 					_lastFailure = attemptAt;
-				next = _schedule.GetNext(_lastSuccess, _lastFailure);
+				next = GetNext();
+			}
+		}
+
+		/// <summary>A schedule that cannot be read (e.g. no reporting settings) never comes due.</summary>
+		private DateTime GetNext()
+		{
+			try
+			{
+				return _schedule.GetNext(_lastSuccess, _lastFailure);
+			}
+			catch (Exception ex)
+			{
+				Log.Error("The reporting schedule cannot be read", ex);
+				return DateTime.MaxValue;
 			}
 		}
 	}

@@ -25,9 +25,13 @@ namespace Agent.SnmpService
 			// Stopping waits for a running job, so it goes on in the background.
 			if (previous != null)
 				Task.Factory.StartNew(previous.Dispose);
+			Location = location;
 			_scheduler = _schedulerFactory(location);
 			_scheduler.Start();
 		}
+
+		/// <summary>The settings the job runs with; null until the first arrive.</summary>
+		public LocationDto Location { get; private set; }
 
 		/// <summary>Null until the first location settings arrive.</summary>
 		public PeriodicalTaskStatus GetStatus()

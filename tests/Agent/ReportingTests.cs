@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using Agent.AutoUpdater;
 using Agent.Data.CollectedData;
 using Agent.Data.Remote;
@@ -79,11 +80,19 @@ namespace Agent.Tests.Agent
         [Fact]
         public void A_failed_upload_leaves_the_poll_unsent_and_the_status_failed()
         {
-            // The tests' config service endpoint (App.config) is a closed port on 127.0.0.1.
+            // Reports go by SMTP to a closed port on 127.0.0.1 (the config service endpoint of the
+            // tests may be served by the stand-in server of other tests).
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
             var application = StartTests.Build(out var control);
             var settings = AgentSettings.Default;
             settings.Connection.UseSSL = false;
             settings.Connection.LocationId = Guid.NewGuid();
+            settings.Connection.EnableSmtpReports = true;
+            settings.Connection.Smtp = new AgentSmtpSettings { SmtpServer = "127.0.0.1", SmtpPort = closedPort, DefaultSender = "agent@example.test" };
+            settings.Connection.EmailReportsReceiver = "reports@example.test";
             settings.EnableAutoUpdate = false;
             application.Start();
             control.TryChangeSettings(settings);

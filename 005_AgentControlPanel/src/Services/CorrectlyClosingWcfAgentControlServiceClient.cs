@@ -20,13 +20,13 @@ namespace Agent.ControlPanel.Services
 	public class CorrectlyClosingWcfAgentControlServiceClient : IAgentControlInterface
 	{
 		private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-		private readonly IReportSendingCallback _statusCallback;
+		private readonly IAgentStatusCallback _statusCallback;
 		/// <summary>
 		/// Read once per instance, so a changed address needs a new client.
 		/// </summary>
 		private readonly string _baseAddress = SystemSettings.ControlServiceBaseAddress;
 
-		public CorrectlyClosingWcfAgentControlServiceClient(IReportSendingCallback statusCallback)
+		public CorrectlyClosingWcfAgentControlServiceClient(IAgentStatusCallback statusCallback)
 		{
 			this._statusCallback = statusCallback;
 		}

@@ -3,8 +3,8 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Agent.Data.Remote;
 using FrontIT.Monads;
+using _valrevel.ModelsDirectory.Api.Client;
 
 namespace Agent.ControlPanel.Services
 {

@@ -1,7 +1,4 @@
 using Agent.ControlPanel.ViewModels;
-using Agent.Core;
-using Agent.Infrastructure;
-using Agent.Infrastructure.Model;
 using FrontIT.Monads;
 using System;
 using System.Net;

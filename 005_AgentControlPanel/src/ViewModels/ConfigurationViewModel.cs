@@ -67,9 +67,12 @@ namespace Agent.ControlPanel.ViewModels
             get; private set;
         }
 
+        /// <summary>
+        /// The reset button is shown only when the id cannot be edited directly.
+        /// </summary>
         public Visibility DataCollectorResetButtonVisibility
         {
-            get; private set;
+            get { return DataCollectorIdReadOnly ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         public bool AllowChangeSSLSettings
@@ -307,8 +310,6 @@ namespace Agent.ControlPanel.ViewModels
             SaveSettings = new AwaitableDelegateCommand(Save);
             ResetDataCollector = new AwaitableDelegateCommand(ResetDataCollectorIdIfConfirmed);
             DataCollectorIdReadOnly = businessFeatures.HasFeature(Features.CreateAccount);
-            // The reset button is shown only when the id cannot be edited directly.
-            DataCollectorResetButtonVisibility = DataCollectorIdReadOnly ? Visibility.Visible : Visibility.Collapsed;
 
             // Uses the current, unsaved connection settings, not the saved ones. The command can
             // run only while IsConfigured is true.
@@ -387,23 +388,22 @@ namespace Agent.ControlPanel.ViewModels
         }
 
         /// <summary>
-        /// DataCollectorId always comes from the saved settings, because this screen never edits
-        /// it. IsConfigured records whether the last lookup succeeded.
+        /// AccountId and DataCollectorId always come from the saved settings, because this screen
+        /// never edits them. IsConfigured records whether the last lookup succeeded. The connection
+        /// is a new object, so the saved settings are never changed here.
         /// </summary>
         public AgentSettings BuildAgentSettings()
         {
             var settings = new AgentSettings();
 
-            settings.Connection = CurrentConnectionSettings;
+            settings.Connection = BuildConnectionSettings();
             settings.EnableAutoUpdate = AutoUpdateEnabled;
             // Only the language part is stored, so a region is dropped. For example, "de-CH" is
             // saved as "de".
             settings.UiCultureCode = UiCulture.TwoLetterISOLanguageName;
+            settings.AccountId = _originalSettings.AccountId;
             settings.DataCollectorId = _originalSettings.DataCollectorId;
             settings.IsConfigured = this.LocationInfo != null;
-            settings.Connection.Smtp = Smtp.BuildSettings();
-            settings.Connection.EnableSmtpReports = this.EnableSmtpReports;
-            settings.Connection.EmailReportsReceiver = this.EmailReportsReceiver;
             return settings;
         }
 

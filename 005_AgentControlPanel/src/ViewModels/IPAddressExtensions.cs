@@ -15,9 +15,10 @@ namespace Agent.ControlPanel.ViewModels
 
             public int Compare(IPAddress x, IPAddress y)
             {
-                // Only the first four address bytes take part in the comparison.
-                long xhost = IPAddress.NetworkToHostOrder((long)BitConverter.ToUInt32(x.GetAddressBytes(), 0));
-                long yhost = IPAddress.NetworkToHostOrder((long)BitConverter.ToUInt32(y.GetAddressBytes(), 0));
+                // Only the first four address bytes take part in the comparison, as an unsigned
+                // number in host order.
+                uint xhost = (uint)IPAddress.NetworkToHostOrder(BitConverter.ToInt32(x.GetAddressBytes(), 0));
+                uint yhost = (uint)IPAddress.NetworkToHostOrder(BitConverter.ToInt32(y.GetAddressBytes(), 0));
                 return xhost.CompareTo(yhost);
             }
         }

@@ -88,10 +88,11 @@ namespace Agent.ControlPanel.ViewModels
         /// ObservableStack as a result of this method call.</returns>
         public new virtual T Pop()
         {
-            // The base Pop throws on an empty stack before any event is raised.
+            // The base Pop throws on an empty stack before any event is raised. The top is index 0,
+            // the first item enumerated.
             T ret = base.Pop();
             this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(
-                NotifyCollectionChangedAction.Remove, ret, this.Count));
+                NotifyCollectionChangedAction.Remove, ret, 0));
             return ret;
         }
 
@@ -103,9 +104,8 @@ namespace Agent.ControlPanel.ViewModels
         public new virtual void Push(T item)
         {
             base.Push(item);
-            // The Add event carries the item but no index.
             this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(
-                NotifyCollectionChangedAction.Add, item));
+                NotifyCollectionChangedAction.Add, item, 0));
         }
 
         /// <summary>

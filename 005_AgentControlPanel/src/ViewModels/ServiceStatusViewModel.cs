@@ -201,6 +201,26 @@ namespace Agent.ControlPanel.ViewModels
             IsReporting = true;
         }
 
+        /// <summary>
+        /// Shows the polling and reporting state read from the agent. A report time that is not
+        /// known shows as NA, a next report that is not scheduled as Never.
+        /// </summary>
+        public void ShowStatus(PeriodicalTaskStatus polling, ReportingStatus reporting)
+        {
+            IsPolling = polling.IsRunning;
+            PollingStatus = polling.Status;
+            PreviousPollingAt = FormatDate(polling.PreviousRunAt);
+            NextPollingAt = FormatDate(polling.NextRunAt);
+            if (reporting.IsBusy)
+            {
+                StartedSendingReport();
+            }
+            else
+            {
+                ReportSent(reporting.LastReportAt ?? DateTime.MinValue, reporting.PreviousReportSuccess, reporting.NextAt ?? DateTime.MaxValue);
+            }
+        }
+
         // Discovery status callback implementation
         public void DiscoveryStarted(DateTime startedAt)
         {

@@ -60,11 +60,14 @@ namespace Agent.ControlPanel.ViewModels
                 switch (result)
                 {
                     case WizardStepResult.Back:
+                        // The previous step comes next, then this one again, then the rest.
+                        var rest = _pendingSteps.ToArray();
+                        _pendingSteps.Clear();
                         if (_previousSteps.Count > 0)
-                        {
-                            var backStep = _previousSteps.Pop();
-                            _pendingSteps.Enqueue(backStep);
-                        }
+                            _pendingSteps.Enqueue(_previousSteps.Pop());
+                        _pendingSteps.Enqueue(nextStep);
+                        foreach (var step in rest)
+                            _pendingSteps.Enqueue(step);
                         continue;
                     case WizardStepResult.Cancel:
                         // Null clears ActiveStep and tells listeners that no step is showing.
@@ -80,7 +83,7 @@ namespace Agent.ControlPanel.ViewModels
 
             ActivateStep(null);
 
-            // This is the last step's own result, which may be Back rather than Next.
+            // Back always re-queues a step, so the last step's result here is Next.
             return result;
             
         }

@@ -10,7 +10,8 @@ namespace Agent.Infrastructure
 	/// <summary>
 	/// Carries exceptions across the control pipe: the service turns an exception into a fault
 	/// whose code names the exception type, and the client turns such a fault back into that
-	/// exception when the type has a (string) constructor, else into a FaultException.
+	/// exception when the type has a (string) or (string, Exception) constructor, else into a
+	/// FaultException.
 	/// </summary>
 	public class ExceptionMarshallingBehavior : IServiceBehavior, IEndpointBehavior
 	{
@@ -79,8 +80,13 @@ namespace Agent.Infrastructure
 				if (fault.Code.Namespace != FaultNamespace) return;
 				var message = fault.Reason.GetMatchingTranslation().Text;
 				var type = Type.GetType(fault.Code.Name, false);
-				if (type != null && typeof(Exception).IsAssignableFrom(type) && type.GetConstructor(new[] { typeof(string) }) != null)
-					throw (Exception)Activator.CreateInstance(type, message);
+				if (type != null && typeof(Exception).IsAssignableFrom(type))
+				{
+					if (type.GetConstructor(new[] { typeof(string) }) != null)
+						throw (Exception)Activator.CreateInstance(type, message);
+					if (type.GetConstructor(new[] { typeof(string), typeof(Exception) }) != null)
+						throw (Exception)Activator.CreateInstance(type, message, null);
+				}
 				throw new FaultException(fault);
 			}
 		}

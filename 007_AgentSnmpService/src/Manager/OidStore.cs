@@ -24,7 +24,7 @@ namespace Agent.SnmpService.Manager
         public static readonly ObjectIdentifier SysObjectIdOid = new ObjectIdentifier("1.3.6.1.2.1.1.2.0");
         public static readonly ObjectIdentifier SysDescriptionOid = new ObjectIdentifier("1.3.6.1.2.1.1.1.0");
 
-        public static readonly ObjectIdentifier PrinterNameOid = new ObjectIdentifier("1.3.6.1.2.1.43.5.1.1.16");
+        public static readonly ObjectIdentifier PrinterNameOid = new ObjectIdentifier("1.3.6.1.2.1.43.5.1.1.16.1");
         /// <summary>
         /// A null or unlisted manufacturer id falls back to DefaultModelNameOid.
         /// </summary>

@@ -12,8 +12,9 @@ namespace Agent.SnmpService.Manager
 {
 	public class PollingConfiguration : ConfigurationBase, IPollingConfiguration
 	{
-		public PollingConfiguration(LocationDto location, IAgentConfigService agentConfigService, bool enableAutomaticPolling, IPeriodicScheduleTimeCalculator scheduleTimeCalculator) : base(location)
+		public PollingConfiguration(LocationDto location, IAgentConfigService agentConfigService, bool enableAutomaticPolling, IPeriodicScheduleTimeCalculator scheduleTimeCalculator, Guid? dataCollectorId) : base(location)
 		{
+			_dataCollectorId = dataCollectorId;
 			_agentConfigService = agentConfigService;
 			_enableAutomaticPolling = enableAutomaticPolling;
 			_scheduleTimeCalculator = scheduleTimeCalculator;
@@ -28,7 +29,7 @@ namespace Agent.SnmpService.Manager
 			
 			try
 			{
-				pollTaskDefinitions = _agentConfigService.GetReadersFor(printerKey, sysObjectId, agentVersion);
+				pollTaskDefinitions = _agentConfigService.GetReadersFor(printerKey, sysObjectId, agentVersion, _dataCollectorId);
 			}
 			catch (Exception ex)
 			{
@@ -55,6 +56,7 @@ namespace Agent.SnmpService.Manager
 		private readonly IAgentConfigService _agentConfigService;
 		private readonly bool _enableAutomaticPolling;
 		private readonly IPeriodicScheduleTimeCalculator _scheduleTimeCalculator;
+		private readonly Guid? _dataCollectorId;
 
 		/// <summary>
 		/// Exposes the location so PollingScanner can read its transactional polling flags.

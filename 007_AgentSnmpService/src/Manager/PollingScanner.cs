@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Agent.Data.CollectedData;
 using Agent.Data.Remote;
 using Agent.SnmpService.Manager.Polling;
-using Agent.SnmpService.Manager.Polling.PrinterSnmpQuery;
+using static Agent.SnmpService.Manager.Polling.PrinterSnmpQuery;
 using Agent.SnmpService.Manager.Polling.Queries;
 using Agent.SnmpService.Manager.Profiler;
 using Agent.SnmpService.Manager.Tasks;

@@ -1,7 +1,5 @@
 using Agent.Data.CollectedData;
-using Agent.SnmpService.Events;
 using Agent.SnmpService.Manager;
-using Agent.SnmpService.Manager.MIBs.Vendors;
 using Agent.SnmpService.Manager.Polling;
 using Agent.SnmpService.Manager.Polling.Queries;
 using Lextm.SharpSnmpLib;

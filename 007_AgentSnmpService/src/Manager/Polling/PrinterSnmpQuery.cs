@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
 using System.Reflection;
-using Agent.Data.TransactionalPolling;
 using Agent.SnmpService.Manager.Polling;
 using Agent.SnmpService.Manager.Polling.Queries;
 using Agent.SnmpService.TransactionalPolling;

@@ -52,7 +52,7 @@ namespace Agent.SnmpService.Manager.SNMPHelpers
 
 				return response;
 			}
-			catch (TimeoutException x)
+			catch (Lextm.SharpSnmpLib.Messaging.TimeoutException x)
 			{
 				Log.Error(x);
 			}
@@ -88,7 +88,7 @@ namespace Agent.SnmpService.Manager.SNMPHelpers
 						new GetNextRequestMessage(1, ProtocolData.Ver, new OctetString(community), resultOid).GetResponse
 							(1000, endpoint);
 				}
-				catch (TimeoutException)
+				catch (Lextm.SharpSnmpLib.Messaging.TimeoutException)
 				{
 					// In a do-while, continue jumps to the condition; x is still true, so the same
 					// request is resent.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using log4net;
-using Microsoft.Threading.Tasks;
 
 using CancellationTokenSource = System.Threading.CancellationTokenSource;
 

@@ -41,7 +41,7 @@ namespace Agent.SnmpService.Manager.Polling.Queries
         protected readonly ObjectIdentifier InputStatus = new ObjectIdentifier("1.3.6.1.2.1.43.8.2.1.11");
         protected readonly ObjectIdentifier OutputRoot = new ObjectIdentifier("1.3.6.1.2.1.43.9.2");
         protected readonly ObjectIdentifier OutputMaxCapacity = new ObjectIdentifier("1.3.6.1.2.1.43.9.2.1.4");
-        protected readonly ObjectIdentifier OutputDescription = new ObjectIdentifier("1.3.6.1.2.1.43.9.12");
+        protected readonly ObjectIdentifier OutputDescription = new ObjectIdentifier("1.3.6.1.2.1.43.9.2.1.12");
         protected readonly ObjectIdentifier OutputRemainingCapacity = new ObjectIdentifier("1.3.6.1.2.1.43.9.2.1.5");
         protected readonly ObjectIdentifier OutputUnits = new ObjectIdentifier("1.3.6.1.2.1.43.9.2.1.3");
         protected readonly ObjectIdentifier OutputDelivery = new ObjectIdentifier("1.3.6.1.2.1.43.9.2.1.20");
@@ -49,11 +49,11 @@ namespace Agent.SnmpService.Manager.Polling.Queries
         protected readonly ObjectIdentifier CoverRoot = new ObjectIdentifier("1.3.6.1.2.1.43.6.1");
         protected readonly ObjectIdentifier CoverDescription = new ObjectIdentifier("1.3.6.1.2.1.43.6.1.1.2");
         protected readonly ObjectIdentifier CoverStatus = new ObjectIdentifier("1.3.6.1.2.1.43.6.1.1.3");
-        private readonly ObjectIdentifier _printerName = new ObjectIdentifier("1.3.6.1.2.1.43.5.1.1.16");
-        private readonly ObjectIdentifier _printerSerialNumber = new ObjectIdentifier("1.3.6.1.2.1.43.5.1.1.17");
+        private readonly ObjectIdentifier _printerName = new ObjectIdentifier("1.3.6.1.2.1.43.5.1.1.16.1");
+        private readonly ObjectIdentifier _printerSerialNumber = new ObjectIdentifier("1.3.6.1.2.1.43.5.1.1.17.1");
         private readonly ObjectIdentifier _printerCurrentOperator = new ObjectIdentifier("1.3.6.1.2.1.43.5.1.1.4");
         private readonly ObjectIdentifier _printerServicePerson = new ObjectIdentifier("1.3.6.1.2.1.43.5.1.1.5");
-        private readonly ObjectIdentifier _printerMarkerTechnology = new ObjectIdentifier("1.3.6.1.2.1.43.10.2.1.2");
+        private readonly ObjectIdentifier _printerMarkerTechnology = new ObjectIdentifier("1.3.6.1.2.1.43.10.2.1.2.1.1");
         private readonly ObjectIdentifier _printerColorantMarkerIndex = new ObjectIdentifier("1.3.6.1.2.1.43.12.1.1.2.1");
         private readonly ObjectIdentifier _markerProcessColorants = new ObjectIdentifier("1.3.6.1.2.1.43.10.2.1.6.1");
 
@@ -179,10 +179,10 @@ namespace Agent.SnmpService.Manager.Polling.Queries
             {
                 var query = _snmpQueryFactory.Create(printer.IpAddress, printer.Community);
                 var rootParts = InputRoot.ToNumerical();
-                // Messages are grouped by the first sub-identifier after the root, and each group
+                // Messages are grouped by the row index, the last sub-identifier, and each group
                 // becomes one tray.
                 var messages = query.QueryList(InputRoot)
-                    .GroupBy(m => m.Pdu().Variables[0].Id.ToNumerical().Skip(rootParts.Length).First());
+                    .GroupBy(m => m.Pdu().Variables[0].Id.ToNumerical().Skip(rootParts.Length).Last());
                 inputs.AddRange(messages.Select(ReadInputTray));
             }
             catch (Exception e)
@@ -246,7 +246,7 @@ namespace Agent.SnmpService.Manager.Polling.Queries
                 var query = _snmpQueryFactory.Create(printer.IpAddress, printer.Community);
                 var rootParts = OutputRoot.ToNumerical();
                 var messages = query.QueryList(OutputRoot)
-                    .GroupBy(m => m.Pdu().Variables[0].Id.ToNumerical().Skip(rootParts.Length).First());
+                    .GroupBy(m => m.Pdu().Variables[0].Id.ToNumerical().Skip(rootParts.Length).Last());
                 outputs.AddRange(messages.Select(ReadOutputTray));
             }
             catch (Exception e)
@@ -298,7 +298,7 @@ namespace Agent.SnmpService.Manager.Polling.Queries
                 var query = _snmpQueryFactory.Create(printer.IpAddress, printer.Community);
                 var rootParts = CoverRoot.ToNumerical();
                 var messages = query.QueryList(CoverRoot)
-                    .GroupBy(m => m.Pdu().Variables[0].Id.ToNumerical().Skip(rootParts.Length).First());
+                    .GroupBy(m => m.Pdu().Variables[0].Id.ToNumerical().Skip(rootParts.Length).Last());
                 covers.AddRange(messages.Select(ReadCover));
             }
             catch (Exception e)
@@ -425,7 +425,7 @@ namespace Agent.SnmpService.Manager.Polling.Queries
             {
                 Log.Error(e);
             }
-            catch (TimeoutException e)
+            catch (System.TimeoutException e)
             {
                 Log.Error(e);
             }
