@@ -7,36 +7,29 @@ using log4net;
 namespace Agent.AutoUpdater
 {
     /// <summary>
-    /// Starts a downloaded setup file with the quiet arguments of its setup type and does not wait
-    /// for it: the setup replaces the running agent. An .msi runs through msiexec, a .sh through
-    /// /bin/sh (the stand-in's setup under Mono); an archive cannot be started.
+    /// Starts a downloaded setup file quietly (/qn, the setup type AutoUpdater asks for is an .msi) and
+    /// does not wait for it: the setup replaces the running agent. An .msi runs through msiexec, a .sh
+    /// through /bin/sh (the stand-in's setup under Mono).
     /// </summary>
     public class SetupFileInstaller : IUpdateInstaller
     {
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private readonly string _file;
-        private readonly AgentSetupType _type;
+        private const string QuietArguments = "/qn";
 
-        public SetupFileInstaller(string file, AgentSetupType type)
+        private readonly string _file;
+
+        public SetupFileInstaller(string file)
         {
             _file = file;
-            _type = type;
         }
 
         public Task<bool> UpdateAgent()
         {
-            if (_type == AgentSetupType.Archive)
-            {
-                Log.Error($"{_file} is an archive, it cannot be started");
-                return Task.FromResult(false);
-            }
-
-            var arguments = _type == AgentSetupType.Installer ? "/qn" : _type == AgentSetupType.ExeInstaller ? "/quiet" : "";
             var extension = Path.GetExtension(_file).ToLowerInvariant();
-            var start = extension == ".msi" ? new ProcessStartInfo("msiexec", $"/i \"{_file}\" {arguments}")
-                : extension == ".sh" ? new ProcessStartInfo("/bin/sh", $"\"{_file}\" {arguments}")
-                : new ProcessStartInfo(_file, arguments);
+            var start = extension == ".msi" ? new ProcessStartInfo("msiexec", $"/i \"{_file}\" {QuietArguments}")
+                : extension == ".sh" ? new ProcessStartInfo("/bin/sh", $"\"{_file}\" {QuietArguments}")
+                : new ProcessStartInfo(_file, QuietArguments);
             start.UseShellExecute = false;
             start.WorkingDirectory = Path.GetDirectoryName(_file);
 

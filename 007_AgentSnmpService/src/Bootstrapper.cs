@@ -17,11 +17,12 @@ namespace Agent.SnmpService
 	/// </summary>
 	public class Bootstrapper
 	{
-		private readonly IFeatureProfile _featureProfile;
-
+		/// <summary>
+		/// No part of the agent varies by feature yet: the profile reaches the control panel
+		/// through its callers.
+		/// </summary>
 		public Bootstrapper(IFeatureProfile featureProfile)
 		{
-			_featureProfile = featureProfile;
 		}
 
 		public AgentApplication BuildApplication(string dataDirectory, Func<IEnvironmentSettings, IAgentControlInterface, IAgentControlPanel> controlPanelFactory)
@@ -55,7 +56,7 @@ namespace Agent.SnmpService
 
 			var reportsSender = new ReportsSenderFactory(environmentSettings, () => CreateAgentConfigService(environmentSettings),
 				new ReportManager(new ViewerReportBuilder(pollingStorage), profiler), pollingStorage, profiler);
-			var reporting = new RestartReportingWhenLocationsSettingsChanges(reportsSender, true, new PeriodicScheduleTimeCalculator());
+			var reporting = new RestartReportingWhenLocationsSettingsChanges(reportsSender, true, scheduleTimeCalculator);
 			locationHandlers.Add(reporting);
 
 			var configManager = new ConfigManager(() => CreateAgentConfigService(environmentSettings), locationHandlers);

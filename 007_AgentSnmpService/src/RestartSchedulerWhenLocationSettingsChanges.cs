@@ -43,10 +43,5 @@ namespace Agent.SnmpService
 		{
 			_scheduler?.ForceNow();
 		}
-
-		public void Stop()
-		{
-			_scheduler?.Dispose();
-		}
 	}
 }

@@ -139,7 +139,7 @@ namespace StandInPrinter
             return response;
         }
 
-        /// <summary>v1 error response: error-status and index, with the request's variable bindings.</summary>
+        /// <summary>An error response: error-status and index, with the request's variable bindings.</summary>
         private static ISnmpMessage Error(ISnmpMessage request, ErrorCode error, int index, out string note)
         {
             note = $"{error} (index {index})";

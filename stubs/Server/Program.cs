@@ -224,7 +224,7 @@ namespace StandInServer
         public void UploadLocationReport(Guid location, ReportData report)
         {
             var path = _store.SaveXml("report-data", location + "-", report);
-            Program.Log($"UploadLocationReport {location}: report of {report?.ReportDate:s}, {report?.Content?.Length ?? 0} chars -> {path}");
+            Program.Log($"UploadLocationReport {location} -> {path}");
         }
 
         public void UploadLocationPrinterModels(IList<PrinterModel> discoveredPrinterModels)

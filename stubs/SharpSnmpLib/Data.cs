@@ -77,9 +77,8 @@ namespace Lextm.SharpSnmpLib
         }
 
         public SnmpType TypeCode => SnmpType.IPAddress;
-        public IPAddress ToIPAddress() => new IPAddress(_raw);
         public byte[] ToBytes() => Ber.Tlv(TypeCode, _raw);
-        public override string ToString() => ToIPAddress().ToString();
+        public override string ToString() => new IPAddress(_raw).ToString();
     }
 
     public sealed class Counter32 : ISnmpData
@@ -130,7 +129,6 @@ namespace Lextm.SharpSnmpLib
         private readonly byte[] _raw;
         public Opaque(byte[] raw) { _raw = (byte[])(raw ?? throw new ArgumentNullException(nameof(raw))).Clone(); }
         public SnmpType TypeCode => SnmpType.Opaque;
-        public byte[] GetRaw() => (byte[])_raw.Clone();
         public byte[] ToBytes() => Ber.Tlv(TypeCode, _raw);
         public override string ToString() => BitConverter.ToString(_raw).Replace('-', ' ');
     }
@@ -140,8 +138,6 @@ namespace Lextm.SharpSnmpLib
     {
         public SnmpType TypeCode => SnmpType.NoSuchObject;
         public byte[] ToBytes() => Ber.Tlv(TypeCode, new byte[0]);
-        public override bool Equals(object obj) => obj is NoSuchObject;
-        public override int GetHashCode() => (int)TypeCode;
         public override string ToString() => "NoSuchObject";
     }
 
@@ -150,8 +146,6 @@ namespace Lextm.SharpSnmpLib
     {
         public SnmpType TypeCode => SnmpType.NoSuchInstance;
         public byte[] ToBytes() => Ber.Tlv(TypeCode, new byte[0]);
-        public override bool Equals(object obj) => obj is NoSuchInstance;
-        public override int GetHashCode() => (int)TypeCode;
         public override string ToString() => "NoSuchInstance";
     }
 
@@ -160,8 +154,6 @@ namespace Lextm.SharpSnmpLib
     {
         public SnmpType TypeCode => SnmpType.EndOfMibView;
         public byte[] ToBytes() => Ber.Tlv(TypeCode, new byte[0]);
-        public override bool Equals(object obj) => obj is EndOfMibView;
-        public override int GetHashCode() => (int)TypeCode;
         public override string ToString() => "EndOfMibView";
     }
 

@@ -21,11 +21,7 @@ namespace Lextm.SharpSnmpLib
         GetRequestPdu = 0xA0,
         GetNextRequestPdu = 0xA1,
         ResponsePdu = 0xA2,
-        SetRequestPdu = 0xA3,
-        TrapV1Pdu = 0xA4,
         GetBulkRequestPdu = 0xA5,
-        InformRequestPdu = 0xA6,
-        TrapV2Pdu = 0xA7,
         ReportPdu = 0xA8,
     }
 

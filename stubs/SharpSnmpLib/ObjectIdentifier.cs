@@ -10,7 +10,7 @@ namespace Lextm.SharpSnmpLib
     /// dotted form with a leading dot (".1.3.6.1.2.1.1.1.0"), as the agent's ToParsableString
     /// expects; ToStringWithoutLeadingDot gives "1.3.6.1.2.1.1.1.0". Both forms parse.
     /// </summary>
-    public sealed class ObjectIdentifier : ISnmpData, IEquatable<ObjectIdentifier>, IComparable<ObjectIdentifier>, IComparable
+    public sealed class ObjectIdentifier : ISnmpData, IEquatable<ObjectIdentifier>, IComparable<ObjectIdentifier>
     {
         private readonly uint[] _arcs;
 
@@ -85,7 +85,5 @@ namespace Lextm.SharpSnmpLib
                     return _arcs[i].CompareTo(other._arcs[i]);
             return _arcs.Length.CompareTo(other._arcs.Length);
         }
-
-        public int CompareTo(object obj) => CompareTo(obj as ObjectIdentifier);
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Agent.AutoUpdater;
 using Agent.Data.Remote;
 using Agent.SnmpService;
@@ -38,7 +37,7 @@ namespace Agent.Tests.Agent
             {
                 var updater = new Updater(new HttpAutoUpdateApi(new AutoUpdateUrls(server.BaseUrl + "updates/")), Guid.NewGuid());
                 var updated = updater.TryUpdate().Result;
-                for (var i = 0; updated && i < 100 && !File.Exists(marker); i++) Thread.Sleep(100);
+                DiscoveryTests.WaitFor(() => !updated || File.Exists(marker), 10);
                 Assert.Equal(updated, File.Exists(Path.Combine(SystemSettings.DataDirectory, name)));
                 return (updated, marker);
             }

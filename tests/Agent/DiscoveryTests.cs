@@ -36,7 +36,7 @@ namespace Agent.Tests.Agent
             return application;
         }
 
-        public static void WaitFor(Func<bool> condition, int seconds = 40)
+        internal static void WaitFor(Func<bool> condition, int seconds = 40)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
@@ -60,7 +60,10 @@ namespace Agent.Tests.Agent
                 Assert.Equal(new[] { "001B783A5C01", "0021B74D229E" }, printers.Select(p => p.MacAddress.ToString()));
                 Assert.Contains("Lexmark MS521dn", printers[1].PrinterKey);
                 Assert.True(control.GetDiscoveryStatus().NextRunAt > DateTime.Now);
-                Assert.Equal(2, Directory.GetFiles(Path.Combine(_standIns.Store, "models")).Length);
+                // Other tests may register the same models too, so the sent models are looked for by name.
+                var models = Directory.GetFiles(Path.Combine(_standIns.Store, "models")).Select(File.ReadAllText).ToList();
+                Assert.Contains(models, m => m.Contains("\"ModelName\":\"HP Color LaserJet MFP M479fdw\""));
+                Assert.Contains(models, m => m.Contains("\"ModelName\":\"Lexmark MS521dn\""));
             }
             finally
             {

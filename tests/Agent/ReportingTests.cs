@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using System.Net.Sockets;
 using Agent.AutoUpdater;
 using Agent.Data.CollectedData;
 using Agent.Data.Remote;
@@ -82,10 +80,7 @@ namespace Agent.Tests.Agent
         {
             // Reports go by SMTP to a closed port on 127.0.0.1 (the config service endpoint of the
             // tests may be served by the stand-in server of other tests).
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var closedPort = LocalHttpServer.FreePort();
             var application = StartTests.Build(out var control);
             var settings = AgentSettings.Default;
             settings.Connection.UseSSL = false;

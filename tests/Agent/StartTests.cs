@@ -34,12 +34,15 @@ namespace Agent.Tests.Agent
         [Fact]
         public void The_built_application_starts_with_its_database_and_stops()
         {
+            // Other tests and earlier runs leave a database there.
+            var database = Path.Combine(SystemSettings.DataDirectory, "Agent.db");
+            if (File.Exists(database)) File.Delete(database);
             var application = Build(out _);
 
             application.Start();
             application.Stop();
 
-            Assert.True(File.Exists(Path.Combine(SystemSettings.DataDirectory, "Agent.db")));
+            Assert.True(File.Exists(database));
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using Agent.ControlPanel.ViewModels;
 using Agent.Data.Remote;
 using Agent.SnmpService.FeatureFlagging;
 using Agent.SnmpService.Manager;
+using Agent.Tests.Data;
 using Xunit;
 
 namespace Agent.Tests.ControlPanel
@@ -15,26 +16,7 @@ namespace Agent.Tests.ControlPanel
         /// </summary>
         private class SavedSettings : IEnvironmentSettingsStorage
         {
-            public AgentSettings LoadSettings()
-            {
-                return new AgentSettings
-                {
-                    Connection = new AgentConnectionSettings
-                    {
-                        LocationId = new Guid("6b3c1a52-52f4-4c43-9a43-2a1b1f0d0c11"),
-                        UseSSL = true,
-                        Proxy = new AgentProxySettings().HttpProxy(new Uri("http://proxy.example:8080/")).WithAuthentication("user", "secret", "DOMAIN"),
-                        EnableSmtpReports = true,
-                        Smtp = new AgentSmtpSettings { SmtpServer = "mail.example", SmtpPort = 25, DefaultSender = "agent@example" },
-                        EmailReportsReceiver = "reports@example",
-                    },
-                    AccountId = new Guid("2c9d7e31-1f0a-4b8e-9d6c-7a5b3e1f0d22"),
-                    DataCollectorId = new Guid("0f8e4b1d-9a55-4d7e-8c2b-5d3f0e9a7b21"),
-                    EnableAutoUpdate = true,
-                    UiCultureCode = "en",
-                };
-            }
-
+            public AgentSettings LoadSettings() => AgentSettingsTests.Settings();
             public void SaveSettings(AgentSettings settings) => throw new NotSupportedException();
             public Guid GetDataCollectorId() => throw new NotSupportedException();
             public void ResetDataCollectorId() => throw new NotSupportedException();

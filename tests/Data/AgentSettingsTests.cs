@@ -6,7 +6,10 @@ namespace Agent.Tests.Data
 {
 	public class AgentSettingsTests
 	{
-		private static AgentSettings Settings ()
+		/// <summary>
+		/// A fresh copy of the same settings on each call, with every part set.
+		/// </summary>
+		internal static AgentSettings Settings ()
 		{
 			return new AgentSettings
 			{
@@ -19,6 +22,7 @@ namespace Agent.Tests.Data
 					Smtp = new AgentSmtpSettings { SmtpServer = "mail.example", SmtpPort = 25, DefaultSender = "agent@example" },
 					EmailReportsReceiver = "reports@example",
 				},
+				AccountId = new Guid ("2c9d7e31-1f0a-4b8e-9d6c-7a5b3e1f0d22"),
 				DataCollectorId = new Guid ("0f8e4b1d-9a55-4d7e-8c2b-5d3f0e9a7b21"),
 				EnableAutoUpdate = true,
 				UiCultureCode = "en",

@@ -35,14 +35,6 @@ namespace Agent.ControlPanel.Infrastructure
             _canExecuteMethod = canExecuteMethod;
         }
 
-        /// <summary>
-        /// True from the start of ExecuteAsync until its task ends.
-        /// </summary>
-        public bool IsExecuting
-        {
-            get { return _isExecuting; }
-        }
-
         public ICommand Command
         {
             get { return this; }

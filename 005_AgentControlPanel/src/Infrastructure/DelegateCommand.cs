@@ -6,7 +6,7 @@ namespace Agent.ControlPanel.Infrastructure
     /// <summary>
     /// Command that runs an action and can always execute.
     /// </summary>
-    public class DelegateCommand : ICommand, IRaiseCanExecuteChanged
+    public class DelegateCommand : ICommand
     {
         private readonly Action _executeMethod;
 
@@ -40,11 +40,6 @@ namespace Agent.ControlPanel.Infrastructure
         public void Execute(object parameter)
         {
             _executeMethod();
-        }
-
-        public void RaiseCanExecuteChanged()
-        {
-            CommandManager.InvalidateRequerySuggested();
         }
     }
 }

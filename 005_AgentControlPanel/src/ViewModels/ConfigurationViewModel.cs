@@ -68,7 +68,8 @@ namespace Agent.ControlPanel.ViewModels
         }
 
         /// <summary>
-        /// The reset button is shown only when the id cannot be edited directly.
+        /// The reset button is shown only when the id cannot be edited directly. Computed rather
+        /// than stored: a field of type Visibility keeps Mono (the tests) from loading this class.
         /// </summary>
         public Visibility DataCollectorResetButtonVisibility
         {

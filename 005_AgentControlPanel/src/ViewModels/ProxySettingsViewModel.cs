@@ -10,6 +10,8 @@ namespace Agent.ControlPanel.ViewModels
     /// </summary>
     public class ProxySettingsViewModel : ViewModelBase
     {
+        private readonly NoProxySettingsViewModel _noProxy;
+        private readonly AutodetectProxySettingsViewModel _autodetect;
         private IProxyDetails _selectedProxyDetails;
 
         /// <summary>
@@ -18,17 +20,13 @@ namespace Agent.ControlPanel.ViewModels
         public ProxySettingsViewModel(Dispatcher dispatcher, bool isStandalone)
             : base(dispatcher)
         {
-            NoProxy = new NoProxySettingsViewModel(dispatcher);
-            Autodetect = new AutodetectProxySettingsViewModel(dispatcher);
+            _noProxy = new NoProxySettingsViewModel(dispatcher);
+            _autodetect = new AutodetectProxySettingsViewModel(dispatcher);
             HttpsProxy = new HttpsProxySettingsViewModel(dispatcher);
             HttpsProxy.PropertyChanged += (sender, args) => OnPropertyChanged(nameof(HttpsProxy));
-            ProxyDetails = new IProxyDetails[] { NoProxy, Autodetect, HttpsProxy };
-            _selectedProxyDetails = Autodetect;
+            ProxyDetails = new IProxyDetails[] { _noProxy, _autodetect, HttpsProxy };
+            _selectedProxyDetails = _autodetect;
         }
-
-        public NoProxySettingsViewModel NoProxy { get; private set; }
-
-        public AutodetectProxySettingsViewModel Autodetect { get; private set; }
 
         public HttpsProxySettingsViewModel HttpsProxy { get; private set; }
 
@@ -60,7 +58,7 @@ namespace Agent.ControlPanel.ViewModels
         {
             if (settings != null && settings.ProxyType == ProxyType.None)
             {
-                SelectedProxyDetails = NoProxy;
+                SelectedProxyDetails = _noProxy;
             }
             else if (settings != null && settings.ProxyType == ProxyType.Manual)
             {
@@ -73,7 +71,7 @@ namespace Agent.ControlPanel.ViewModels
             }
             else
             {
-                SelectedProxyDetails = Autodetect;
+                SelectedProxyDetails = _autodetect;
             }
         }
     }

@@ -583,7 +583,7 @@ namespace Agent.Data.CollectedData
 		/// Non-nullable, so an unset Technology reads as 0 rather than null.
 		/// </summary>
 		[DataMember]
-		public int Technology { get; set; }
+		public long Technology { get; set; }
 		/// <summary>
 		/// Not serialized; it is derived from Technology on every read. Returns "N/A" for any
 		/// Technology value that has no entry in Identifiers.PrinterTechnology.

@@ -20,12 +20,12 @@ namespace Agent.SnmpService.AutoUpdates
         private CancellationTokenSource _cancellation;
         private Task _loop;
 
-        /// <param name="stopTimeout">How long Stop waits for a running job; none: as long as it takes.</param>
-        public AsyncTimer(Func<Task> job, TimeSpan interval, TimeSpan? stopTimeout = null)
+        /// <param name="stopTimeout">How long Stop waits for a running job.</param>
+        public AsyncTimer(Func<Task> job, TimeSpan interval, TimeSpan stopTimeout)
         {
             _job = job;
             Interval = interval;
-            _stopTimeout = stopTimeout ?? Timeout.InfiniteTimeSpan;
+            _stopTimeout = stopTimeout;
         }
 
         public TimeSpan Interval { get; }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -40,10 +41,6 @@ namespace Agent
 
 namespace Agent.Infrastructure
 {
-	using System;
-	using System.Diagnostics;
-	using System.Threading;
-
 	public static class ThreadExtensions
 	{
 		/// <summary>

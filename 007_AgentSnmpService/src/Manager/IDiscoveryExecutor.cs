@@ -18,7 +18,6 @@ namespace Agent.SnmpService.Manager
 	public interface IPeriodicalScheduler : IDisposable
 	{
 		void Start();
-		void Stop();
 		void ForceNow();
 		PeriodicalTaskStatus GetStatus();
 	}

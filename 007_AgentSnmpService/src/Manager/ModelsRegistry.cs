@@ -27,7 +27,7 @@ namespace Agent.SnmpService.Manager
 		}
 
 		/// <summary>
-		/// A failed registration is tried again with the next discovery of the model.
+		/// A failed registration is tried again the next time a discovery or a poll finds the model.
 		/// </summary>
 		public async Task RegisterModel(ModelDescriptor model)
 		{

@@ -16,7 +16,7 @@ namespace Agent.SnmpService.Manager
 		private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 		private const string Schema = @"
-CREATE TABLE IF NOT EXISTS Discoveries (Id INTEGER PRIMARY KEY AUTOINCREMENT, StartedAt INTEGER NOT NULL, FinishedAt INTEGER, Cancelled INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS Discoveries (Id INTEGER PRIMARY KEY AUTOINCREMENT, StartedAt INTEGER NOT NULL, FinishedAt INTEGER);
 CREATE TABLE IF NOT EXISTS DiscoveredPrinters (Id INTEGER PRIMARY KEY AUTOINCREMENT, DiscoveryId INTEGER, IpAddress TEXT NOT NULL, Community TEXT,
   MacAddress BLOB, SysObjectId TEXT, PrinterKey TEXT, Description TEXT, DiscoveryTime INTEGER NOT NULL, IsHidden INTEGER NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS Polls (Id INTEGER PRIMARY KEY AUTOINCREMENT, StartedAt INTEGER NOT NULL, FinishedAt INTEGER, Cancelled INTEGER NOT NULL DEFAULT 0,
@@ -46,7 +46,7 @@ CREATE INDEX IF NOT EXISTS PollResultsByPrinter ON PollResults (IpAddress, MacAd
 				Log.Info($"Opening database {FilePath}");
 				_connection = new SQLiteConnection($"Data Source={FilePath}");
 				_connection.Open();
-				Execute(Schema);
+				_connection.Execute(Schema);
 			}
 		}
 
@@ -62,7 +62,7 @@ CREATE INDEX IF NOT EXISTS PollResultsByPrinter ON PollResults (IpAddress, MacAd
 		public void Cleanup()
 		{
 			Log.Info("Removing the collected data");
-			Use(connection => Execute("DELETE FROM MeterEvents; DELETE FROM PollResults; DELETE FROM Polls; DELETE FROM DiscoveredPrinters; DELETE FROM Discoveries;"));
+			Use(connection => connection.Execute("DELETE FROM MeterEvents; DELETE FROM PollResults; DELETE FROM Polls; DELETE FROM DiscoveredPrinters; DELETE FROM Discoveries;"));
 		}
 
 		public T Use<T>(Func<SQLiteConnection, T> action)
@@ -73,12 +73,6 @@ CREATE INDEX IF NOT EXISTS PollResultsByPrinter ON PollResults (IpAddress, MacAd
 					throw new InvalidOperationException("The database is not open");
 				return action(_connection);
 			}
-		}
-
-		private int Execute(string sql)
-		{
-			using (var command = new SQLiteCommand(sql, _connection))
-				return command.ExecuteNonQuery();
 		}
 	}
 }

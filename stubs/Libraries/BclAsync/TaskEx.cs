@@ -1,6 +1,4 @@
 // Stand-in for Microsoft.Bcl.Async's TaskEx (not served): hands on to the framework's Task.
-using System.Threading.Tasks;
-
 namespace System.Threading.Tasks
 {
     public static class TaskEx

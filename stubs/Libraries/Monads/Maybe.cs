@@ -28,8 +28,6 @@ namespace FrontIT.Monads
         public T Resolve(T fallback) => HasValue ? _value : fallback;
 
         public TResult MatchWith<TResult>(Func<T, TResult> some, Func<TResult> none) => HasValue ? some(_value) : none();
-
-        public override string ToString() => HasValue ? "Some(" + _value + ")" : "None";
     }
 
     public static class Maybe

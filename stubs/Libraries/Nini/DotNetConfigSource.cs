@@ -11,7 +11,6 @@ namespace Nini.Config
 {
     public interface IConfig
     {
-        string Name { get; }
         bool Contains(string key);
         string GetString(string key);
         string GetString(string key, string defaultValue);
@@ -25,14 +24,14 @@ namespace Nini.Config
 
     public class ConfigCollection
     {
-        private readonly List<IConfig> _configs = new List<IConfig>();
+        private readonly List<KeyValueConfig> _configs = new List<KeyValueConfig>();
 
         /// <summary>Null when no section has the name.</summary>
         public IConfig this[string name] => _configs.FirstOrDefault(c => c.Name == name);
 
-        internal void Add(IConfig config) => _configs.Add(config);
+        internal void Add(KeyValueConfig config) => _configs.Add(config);
 
-        internal IEnumerable<IConfig> All => _configs;
+        internal IEnumerable<KeyValueConfig> All => _configs;
     }
 
     public class DotNetConfigSource
@@ -68,55 +67,55 @@ namespace Nini.Config
             var sections = Configs.All.Select(c => new XElement("section", new XAttribute("name", c.Name),
                 new XAttribute("type", "System.Configuration.NameValueSectionHandler")));
             var root = new XElement("configuration", new XElement("configSections", sections),
-                Configs.All.Select(c => new XElement(c.Name, ((KeyValueConfig)c).Values.Select(v =>
+                Configs.All.Select(c => new XElement(c.Name, c.Values.Select(v =>
                     new XElement("add", new XAttribute("key", v.Key), new XAttribute("value", v.Value))))));
             new XDocument(root).Save(path);
         }
+    }
 
-        private class KeyValueConfig : IConfig
+    internal class KeyValueConfig : IConfig
+    {
+        internal readonly SortedDictionary<string, string> Values = new SortedDictionary<string, string>(StringComparer.Ordinal);
+
+        public KeyValueConfig(string name)
         {
-            internal readonly SortedDictionary<string, string> Values = new SortedDictionary<string, string>(StringComparer.Ordinal);
+            Name = name;
+        }
 
-            public KeyValueConfig(string name)
+        public string Name { get; }
+
+        public bool Contains(string key) => Values.ContainsKey(key);
+
+        public string GetString(string key) => GetString(key, null);
+
+        public string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var value) ? value : defaultValue;
+
+        public int GetInt(string key) => int.Parse(Required(key), CultureInfo.InvariantCulture);
+
+        public int GetInt(string key, int defaultValue) => Contains(key) ? GetInt(key) : defaultValue;
+
+        public bool GetBoolean(string key) => ParseBoolean(Required(key));
+
+        public bool GetBoolean(string key, bool defaultValue) => Contains(key) ? GetBoolean(key) : defaultValue;
+
+        public void Set(string key, object value) => Values[key] = Convert.ToString(value, CultureInfo.InvariantCulture);
+
+        public void Remove(string key) => Values.Remove(key);
+
+        private string Required(string key)
+        {
+            if (!Values.TryGetValue(key, out var value))
+                throw new ArgumentException("Value not found: " + key);
+            return value;
+        }
+
+        private static bool ParseBoolean(string value)
+        {
+            switch (value.Trim().ToLowerInvariant())
             {
-                Name = name;
-            }
-
-            public string Name { get; }
-
-            public bool Contains(string key) => Values.ContainsKey(key);
-
-            public string GetString(string key) => GetString(key, null);
-
-            public string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var value) ? value : defaultValue;
-
-            public int GetInt(string key) => int.Parse(Required(key), CultureInfo.InvariantCulture);
-
-            public int GetInt(string key, int defaultValue) => Contains(key) ? GetInt(key) : defaultValue;
-
-            public bool GetBoolean(string key) => ParseBoolean(Required(key));
-
-            public bool GetBoolean(string key, bool defaultValue) => Contains(key) ? GetBoolean(key) : defaultValue;
-
-            public void Set(string key, object value) => Values[key] = Convert.ToString(value, CultureInfo.InvariantCulture);
-
-            public void Remove(string key) => Values.Remove(key);
-
-            private string Required(string key)
-            {
-                if (!Values.TryGetValue(key, out var value))
-                    throw new ArgumentException("Value not found: " + key);
-                return value;
-            }
-
-            private static bool ParseBoolean(string value)
-            {
-                switch (value.Trim().ToLowerInvariant())
-                {
-                    case "true": case "1": case "yes": case "on": return true;
-                    case "false": case "0": case "no": case "off": return false;
-                    default: throw new ArgumentException("Not a boolean: " + value);
-                }
+                case "true": case "1": case "yes": case "on": return true;
+                case "false": case "0": case "no": case "off": return false;
+                default: throw new ArgumentException("Not a boolean: " + value);
             }
         }
     }

@@ -54,18 +54,16 @@ namespace Server.Data
         [DataMember] public List<string> Communities { get; set; } = new List<string>();
     }
 
+    /// <summary>Only passed through by the agent (nothing fills or reads it), so it has no members.</summary>
     [DataContract(Namespace = "")]
     public class ReportData
     {
-        [DataMember] public DateTime ReportDate { get; set; }
-        [DataMember] public string Content { get; set; }
     }
 
+    /// <summary>Only passed through by the agent (nothing fills or reads it), so it has no members.</summary>
     [DataContract(Namespace = "")]
     public class PrinterModel
     {
-        [DataMember] public string SysObjectId { get; set; }
-        [DataMember] public string Name { get; set; }
     }
 }
 

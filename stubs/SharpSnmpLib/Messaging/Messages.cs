@@ -82,20 +82,10 @@ namespace Lextm.SharpSnmpLib.Messaging
         internal GetNextRequestMessage(VersionCode version, OctetString community, ISnmpPdu body) : base(version, community, body) { }
     }
 
-    /// <summary>v2c only.</summary>
+    /// <summary>A v2c GETBULK request; only produced by MessageFactory.</summary>
     public sealed class GetBulkRequestMessage : SnmpMessage
     {
-        public GetBulkRequestMessage(int requestId, VersionCode version, OctetString community, int nonRepeaters, int maxRepetitions, IList<Variable> variables)
-            : base(version, community, new SnmpPdu(SnmpType.GetBulkRequestPdu, requestId, nonRepeaters, maxRepetitions, variables))
-        {
-            if (version != VersionCode.V2)
-                throw new SnmpException("GETBULK needs SNMP v2c");
-        }
-
         internal GetBulkRequestMessage(VersionCode version, OctetString community, ISnmpPdu body) : base(version, community, body) { }
-
-        public int NonRepeaters => Body.ErrorStatus.ToInt32();
-        public int MaxRepetitions => Body.ErrorIndex.ToInt32();
     }
 
     public sealed class ResponseMessage : SnmpMessage
@@ -106,7 +96,6 @@ namespace Lextm.SharpSnmpLib.Messaging
         internal ResponseMessage(VersionCode version, OctetString community, ISnmpPdu body) : base(version, community, body) { }
 
         public ErrorCode ErrorStatus => Body.ErrorStatus.ToErrorCode();
-        public int ErrorIndex => Body.ErrorIndex.ToInt32();
     }
 
     /// <summary>A report PDU; only produced by MessageFactory.</summary>

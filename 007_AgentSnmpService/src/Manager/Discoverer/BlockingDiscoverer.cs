@@ -13,7 +13,7 @@ namespace Agent.SnmpService.Manager.Discoverer
 	/// </summary>
 	public abstract class BlockingDiscoverer
 	{
-		public static BlockingDiscovererFactory Factory { get; set; } = new BlockingAsyncDiscoverer.AsyncDiscovererFactory();
+		public static BlockingDiscovererFactory Factory { get; } = new BlockingAsyncDiscoverer.AsyncDiscovererFactory();
 
 		public abstract BlockingDiscovererResult Discover(IEnumerable<IPAddress> addresses, CancellationToken cancellation);
 	}

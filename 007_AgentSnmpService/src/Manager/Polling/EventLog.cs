@@ -7,8 +7,7 @@ namespace Agent.SnmpService.Manager.Polling
 {
     /// <summary>
     /// The events of one printer's poll. Events of type "System" come from the standard queries
-    /// and are only logged with the poll; the others (user tasks, polling errors) are kept with
-    /// the result.
+    /// and are not kept; the others (user tasks, polling errors) are kept with the result.
     /// </summary>
     public class EventLog
     {

@@ -10,11 +10,6 @@ namespace Agent.SnmpService.Manager.Profiler
 		public abstract T Value { get; }
 
 		public abstract Sample<T> Add(Sample<T> other);
-
-		public override string ToString()
-		{
-			return Value.ToString();
-		}
 	}
 
 	public class NumberSample : Sample<long>
