@@ -25,10 +25,26 @@ namespace Agent.Tests.Agent
                 .BuildApplication(SystemSettings.DataDirectory, (settings, @interface) =>
                 {
                     controlInterface = @interface;
-                    return new NamedPipeAgentControlPanel(@interface);
+                    return new InProcessControlPanel();
                 });
             control = controlInterface;
             return application;
+        }
+
+        /// <summary>
+        /// The tests call the control service in process, as the standalone panel does. The
+        /// service's pipe panel is left out: Mono's pipe listener keeps a native thread that makes
+        /// the test domain's unload crash (the agent's own start opens it, see README).
+        /// </summary>
+        private class InProcessControlPanel : IAgentControlPanel
+        {
+            public void Start()
+            {
+            }
+
+            public void Stop()
+            {
+            }
         }
 
         [Fact]
