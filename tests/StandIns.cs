@@ -39,7 +39,7 @@ namespace Agent.Tests
             }
         }
 
-        private void Start(string project, string exe, string arguments)
+        internal Process Start(string project, string exe, string arguments)
         {
             var path = Path.Combine(Stubs, project, "bin", "Debug", "net48", exe);
             var process = Process.Start(new ProcessStartInfo("mono", $"{path} {arguments}")
@@ -52,6 +52,7 @@ namespace Agent.Tests
             process.OutputDataReceived += (sender, line) => { };
             process.BeginOutputReadLine();
             _processes.Add(process);
+            return process;
         }
 
         public void Dispose()

@@ -87,6 +87,31 @@ namespace Agent.Tests.Agent
             Assert.Equal("127.0.0.3", storage.GetVisibleDiscoveries().Single().IpAddress.ToString());
         }
 
+        [Fact]
+        public void Printers_of_two_communities_stay_visible_until_their_own_community_misses_them()
+        {
+            var office = _standIns.Start("Printer", "StandInPrinter.exe", $"{Path.Combine(StandIns.Stubs, "data", "printer-color.txt")} 127.0.0.5 161 office");
+            Thread.Sleep(3000);
+            var database = new SQLiteDatabase(Path.Combine(Path.GetTempPath(), "agent-discovery-" + Guid.NewGuid()));
+            database.Open();
+            var storage = new SQLiteDiscoveriesStorage(database);
+            var location = new LocationDto { Discovery = new DiscoverySettings { IpRanges = { "127.0.0.2-127.0.0.5" }, Communities = { "public", "office" }, Frequency = TimeSpan.FromMinutes(1) } };
+            Func<string[]> visible = () => storage.GetVisibleDiscoveries().Select(p => p.IpAddress.ToString()).OrderBy(ip => ip).ToArray();
+
+            Scan(database, storage, location);
+            Assert.Equal(new[] { "127.0.0.2", "127.0.0.3", "127.0.0.5" }, visible());
+
+            office.Kill();
+            office.WaitForExit();
+            Scan(database, storage, location);
+            Assert.Equal(new[] { "127.0.0.2", "127.0.0.3" }, visible());
+
+            // A community no longer asked leaves none to find its printers.
+            location.Discovery.Communities.Remove("public");
+            Scan(database, storage, location);
+            Assert.Empty(visible());
+        }
+
         private static void Scan(IDatabase database, IDiscoveriesStorage storage, LocationDto location)
         {
             // Joined as DiscoverySchedulerFactory joins the executor.

@@ -223,7 +223,7 @@ namespace Agent.SnmpService.Manager
 				// Skipped on cancellation because a partial pass has not revisited every address.
 				if (!cancellation.IsCancellationRequested)
 				{
-					_discoveriesStorage.HideOldDiscoveries();
+					_discoveriesStorage.HideOldDiscoveries(current, community, _configuration.GetCommunities());
 				}
 			}
 			return new DiscoveryResult(deviceCount, packetsSent, packetsReceived, bytesSent, bytesReceived);

@@ -14,8 +14,8 @@ namespace Agent.SnmpService.Manager
 
 		void HideOutOfRangePrinters(DiscoveryIpPool ipPool);
 
-		/// <summary>Hides the printers that the last completed discovery did not find.</summary>
-		void HideOldDiscoveries();
+		/// <summary>Hides the printers of the pass's community, or of no asked community, that the pass did not find.</summary>
+		void HideOldDiscoveries(IDiscovery discovery, string community, string[] communities);
 
 		List<DiscoveredPrinter> GetVisibleDiscoveries();
 	}

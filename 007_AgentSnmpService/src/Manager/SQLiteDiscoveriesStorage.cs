@@ -47,10 +47,13 @@ namespace Agent.SnmpService.Manager
 				_database.Use(connection => connection.Execute("UPDATE DiscoveredPrinters SET IsHidden = 1 WHERE Id = @p0", printer.Id));
 		}
 
-		public void HideOldDiscoveries()
+		public void HideOldDiscoveries(IDiscovery discovery, string community, string[] communities)
 		{
+			// A printer found with another asked community waits for that community's pass.
+			var asked = string.Join(", ", communities.Select((c, i) => "@p" + (i + 2)));
 			_database.Use(connection => connection.Execute("UPDATE DiscoveredPrinters SET IsHidden = 1 WHERE IsHidden = 0 AND " +
-				"IFNULL(DiscoveryId, 0) <> IFNULL((SELECT MAX(Id) FROM Discoveries WHERE FinishedAt IS NOT NULL), 0)"));
+				$"IFNULL(DiscoveryId, 0) <> @p0 AND (Community = @p1 OR Community NOT IN ({asked}))",
+				new object[] { discovery.Id, community }.Concat(communities).ToArray()));
 		}
 
 		public List<DiscoveredPrinter> GetVisibleDiscoveries()
