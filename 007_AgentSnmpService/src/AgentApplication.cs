@@ -131,8 +131,8 @@ namespace Agent.SnmpService
             // Components that may still touch data are stopped before the database is closed.
             _autoUpdateManager.Stop();
             _agentControlPanel.Stop();
-            _database.Close();
             _configManager.Dispose();
+            _database.Close();
             _profiler.Dispose();
 
             Log.Info("Stopped");

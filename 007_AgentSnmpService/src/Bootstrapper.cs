@@ -77,9 +77,10 @@ namespace Agent.SnmpService
 		}
 
 		/// <summary>
-		/// Tells every location-driven part of the new location settings, in the order they joined.
+		/// Tells every location-driven part of the new location settings, in the order they joined,
+		/// and stops them with the config manager.
 		/// </summary>
-		private class LocationSettingsChangedHandlers : IWhenLocationSettingsChanged
+		private class LocationSettingsChangedHandlers : IWhenLocationSettingsChanged, IDisposable
 		{
 			private readonly List<IWhenLocationSettingsChanged> _handlers = new List<IWhenLocationSettingsChanged>();
 
@@ -92,6 +93,12 @@ namespace Agent.SnmpService
 			{
 				foreach (var handler in _handlers)
 					handler.LocationSettingsChanged(location);
+			}
+
+			public void Dispose()
+			{
+				foreach (var handler in _handlers)
+					(handler as IDisposable)?.Dispose();
 			}
 		}
 	}

@@ -5,7 +5,7 @@ using Server.Data.Dto;
 
 namespace Agent.SnmpService
 {
-	public class RestartReportingWhenLocationsSettingsChanges : IWhenLocationSettingsChanged
+	public class RestartReportingWhenLocationsSettingsChanges : IWhenLocationSettingsChanged, IDisposable
 	{
 		private readonly IReportsSender _reportsSender;
 		private readonly bool _enableAutomaticReportsSending;
@@ -47,6 +47,11 @@ namespace Agent.SnmpService
 		{
 			// Null until the first location settings change arrives.
 			return _periodicalReportsSender?.NextReportAt;
+		}
+
+		public void Dispose()
+		{
+			_periodicalReportsSender?.Dispose();
 		}
 	}
 }

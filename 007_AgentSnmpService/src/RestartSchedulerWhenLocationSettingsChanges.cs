@@ -9,7 +9,7 @@ namespace Agent.SnmpService
 	/// Each new location settings stop the running periodical job and start one for the new
 	/// settings.
 	/// </summary>
-	public class RestartSchedulerWhenLocationSettingsChanges : IWhenLocationSettingsChanged
+	public class RestartSchedulerWhenLocationSettingsChanges : IWhenLocationSettingsChanged, System.IDisposable
 	{
 		private readonly System.Func<LocationDto, IPeriodicalScheduler> _schedulerFactory;
 		private IPeriodicalScheduler _scheduler;
@@ -42,6 +42,12 @@ namespace Agent.SnmpService
 		public void ForceNow()
 		{
 			_scheduler?.ForceNow();
+		}
+
+		/// <summary>Stops the running job and waits for it.</summary>
+		public void Dispose()
+		{
+			_scheduler?.Dispose();
 		}
 	}
 }

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Agent.Tests.Agent
 {
+    [Collection("stand-ins")]
     public class StartTests
     {
         static StartTests()
@@ -59,6 +60,17 @@ namespace Agent.Tests.Agent
             application.Stop();
 
             Assert.True(File.Exists(database));
+        }
+
+        [Fact]
+        public void Stopping_ends_a_running_discovery_before_the_database_closes()
+        {
+            var application = DiscoveryTests.StartAtSampleLocation(out var control);
+            DiscoveryTests.WaitFor(() => control.GetDiscoveryStatus().IsRunning);
+
+            application.Stop();
+
+            Assert.False(control.GetDiscoveryStatus().IsRunning);
         }
 
         [Fact]

@@ -85,6 +85,7 @@ namespace Agent.SnmpService.Manager
 		public void Dispose()
 		{
 			_locationTimer?.Dispose();
+			(_callback as IDisposable)?.Dispose();
 		}
 	}
 }
