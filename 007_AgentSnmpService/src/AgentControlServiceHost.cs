@@ -83,10 +83,12 @@ namespace Agent.SnmpService
 
 		public void Close()
 		{
-			// Closes only from the Opened state, because closing a faulted host throws. This lets
-			// Dispose be called after Close without error.
+			// Closes only from the Opened state, because closing a faulted host throws; a faulted
+			// host is aborted instead. This lets Dispose be called after Close without error.
 			if(_serviceHost.State == CommunicationState.Opened)
 				_serviceHost.Close();
+			else if(_serviceHost.State == CommunicationState.Faulted)
+				_serviceHost.Abort();
 		}
 
 		public void Dispose()

@@ -55,10 +55,9 @@ namespace Agent.SnmpService
                 }
                 _reportingJobId = jobId;
             }
-            reportsSender = GetReportsSender();
-
             try
             {
+                reportsSender = GetReportsSender();
                 var result = await reportsSender.TrySendReport(reportDate).PreserveStackTrace();
                 // A null result from the inner sender keeps the earlier result, so GetStatus still
                 // shows the last real attempt.
@@ -70,8 +69,8 @@ namespace Agent.SnmpService
             }
             finally
             {
-                 // The slot is released in finally, so a throwing send does not leave IsBusy stuck
-                 // true.
+                 // The slot is released in finally, so a throwing build or send does not leave
+                 // IsBusy stuck true.
                  _reportingJobId = null;
             }
         }

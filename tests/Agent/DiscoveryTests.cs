@@ -2,12 +2,15 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using Agent.AutoUpdater;
 using Agent.Data.Remote;
 using Agent.SnmpService;
 using Agent.SnmpService.Manager;
+using Agent.SnmpService.Manager.Discoverer;
 using Agent.SnmpService.Manager.Profiler;
+using Lextm.SharpSnmpLib;
 using Server.Data;
 using Server.Data.Dto;
 using Xunit;
@@ -110,6 +113,45 @@ namespace Agent.Tests.Agent
             location.Discovery.Communities.Remove("public");
             Scan(database, storage, location);
             Assert.Empty(visible());
+        }
+
+        [Fact]
+        public void A_discoverer_asks_its_own_port_on_every_run()
+        {
+            var printer = _standIns.Start("Printer", "StandInPrinter.exe", $"{Path.Combine(StandIns.Stubs, "data", "printer-mono.txt")} 127.0.0.4 16161");
+            Thread.Sleep(3000);
+            try
+            {
+                var discoverer = BlockingDiscoverer.Factory.Create(VersionCode.V1, "public", 16161, TimeSpan.FromMilliseconds(200));
+                // The printer comes last, more than the 2.5 s given to late replies after the first send.
+                var addresses = Enumerable.Range(10, 20).Select(i => IPAddress.Parse("127.0.1." + i)).Concat(new[] { IPAddress.Parse("127.0.0.4") }).ToList();
+                for (var run = 0; run < 2; run++)
+                    Assert.Equal("127.0.0.4", discoverer.Discover(addresses, CancellationToken.None).Discoveries.Single().Ip.Address.ToString());
+            }
+            finally
+            {
+                printer.Kill();
+            }
+        }
+
+        [Fact]
+        public void A_device_without_an_object_id_resolves_to_no_model()
+        {
+            var data = Path.GetTempFileName();
+            File.WriteAllText(data, "1.3.6.1.2.1.1.1.0 STRING Print server without an object id\n");
+            var device = _standIns.Start("Printer", "StandInPrinter.exe", $"{data} 127.0.0.6");
+            Thread.Sleep(3000);
+            try
+            {
+                var model = new ModelDescriptorResolver(new SnmpChannelFactory()).Resolve(IPAddress.Parse("127.0.0.6"), "public");
+
+                Assert.False(model.SysObjectIdIsValid);
+                Assert.Equal("(,Print server without an object id)", model.PrinterKey);
+            }
+            finally
+            {
+                device.Kill();
+            }
         }
 
         private static void Scan(IDatabase database, IDiscoveriesStorage storage, LocationDto location)

@@ -88,6 +88,10 @@ namespace Agent.Tests.Agent
             var reread = new EnvironmentSettings(new KeyValueEnvironmentSettingsStorage(new NiniKeyValueConfiguration(SystemSettings.ConfigurationFilePath)));
             Assert.Equal(settings, reread.Settings);
             Assert.NotEqual(AgentSettings.Default, reread.Settings);
+
+            // A bare file name keeps the settings in the current folder.
+            var bare = new EnvironmentSettings(new KeyValueEnvironmentSettingsStorage(new NiniKeyValueConfiguration("agent-" + Guid.NewGuid() + ".config")));
+            Assert.Equal(AgentSettings.Default, bare.Settings);
         }
     }
 }

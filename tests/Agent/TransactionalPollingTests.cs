@@ -8,6 +8,7 @@ using Agent.SnmpService.Manager;
 using Agent.SnmpService.Manager.Polling;
 using Agent.SnmpService.Manager.Polling.Queries;
 using Agent.SnmpService.TransactionalPolling;
+using Lextm.SharpSnmpLib;
 using Server.Data.PollTasks;
 using Xunit;
 
@@ -35,6 +36,16 @@ namespace Agent.Tests.Agent
 
             Assert.True(snapshot.IsSuccess);
             Assert.Equal(Describe(plain), Describe(snapshot.PrinterPollResult));
+        }
+
+        [Fact]
+        public void A_v2c_snapshot_ends_at_the_end_of_the_mib_view()
+        {
+            var snapshot = new FullMibSnmpQuery(new IPEndPoint(IPAddress.Parse("127.0.0.3"), 161), "public", 2000, VersionCode.V2, 10000);
+
+            Assert.Null(snapshot.Exception);
+            var lines = File.ReadLines(Path.Combine(StandIns.Stubs, "data", "printer-mono.txt")).Count(l => l.Length > 0 && !l.StartsWith("#"));
+            Assert.Equal(lines, snapshot.QueryList(new ObjectIdentifier("1.3.6.1")).Count);
         }
 
         private static string Describe(PrinterPollResult r)

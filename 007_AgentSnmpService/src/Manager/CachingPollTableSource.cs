@@ -30,10 +30,11 @@ namespace Agent.SnmpService.Manager
             }
 
             var firstOrDefault = _underlying.GetPollTableFor(modelDescriptor, agentVersion);
-            // MemoryCache rejects null values, so a null table from the underlying source makes
-            // Add throw. If another caller added the key first, Add keeps that entry and this
-            // caller still returns its own table.
-            _cache.Add(modelDescriptor.PrinterKey, firstOrDefault, new CacheItemPolicy
+            // MemoryCache rejects null values, so a null table from the underlying source is
+            // returned uncached. If another caller added the key first, Add keeps that entry and
+            // this caller still returns its own table.
+            if (firstOrDefault != null)
+                _cache.Add(modelDescriptor.PrinterKey, firstOrDefault, new CacheItemPolicy
                 {
                     AbsoluteExpiration = System.DateTimeOffset.Now.AddMilliseconds(_expiration)
                 });

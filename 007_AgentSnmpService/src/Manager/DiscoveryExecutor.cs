@@ -114,6 +114,7 @@ namespace Agent.SnmpService.Manager
 			Sample<long> packetsReceived = new NumberSample(0);
 			Sample<long> bytesSent = new NumberSample(0);
 			Sample<long> bytesReceived = new NumberSample(0);
+			var passCompleted = false;
 			try
 			{
 				var throughputUsage = _configuration.GetThroughputUsage();
@@ -193,7 +194,8 @@ namespace Agent.SnmpService.Manager
 						catch (AggregateException whole)
 						{
 							// Cancelled tasks are ignored. The first real failure is rethrown to
-							// the outer catch, which ends this community's scan.
+							// the outer catch, which ends this community's scan without hiding
+							// old discoveries.
 							foreach (var e in whole.InnerExceptions)
 							{
 								if (e is OperationCanceledException)
@@ -212,6 +214,7 @@ namespace Agent.SnmpService.Manager
 					_ipScanned += workersList.SelectMany(x => x).Count();
 				}
 				Log.Info(string.Format("Discovery done at {0:u}", DateTime.Now));
+				passCompleted = true;
 			}
 			catch (Exception e)
 			{
@@ -220,8 +223,9 @@ namespace Agent.SnmpService.Manager
 			finally
 			{
 				current.Complete();
-				// Skipped on cancellation because a partial pass has not revisited every address.
-				if (!cancellation.IsCancellationRequested)
+				// Skipped on cancellation or failure because a partial pass has not revisited every
+				// address.
+				if (passCompleted && !cancellation.IsCancellationRequested)
 				{
 					_discoveriesStorage.HideOldDiscoveries(current, community, _configuration.GetCommunities());
 				}

@@ -34,6 +34,7 @@ namespace Agent.SnmpService.Manager
 
 			// OpenSubKey returns null when the key is absent. The resulting exception is turned
 			// into a message by TryGetInstalledNetFrameworks.
+			using (baseKey)
 			using (var key = baseKey.OpenSubKey(subkey))
 			{
 				//get a list of subkeys for the NDP key
@@ -43,7 +44,7 @@ namespace Agent.SnmpService.Manager
 					if (keyVersion.StartsWith("v"))
 					{
 						string fullVersion = null;
-						var currentKey = key.OpenSubKey(keyVersion);
+						using var currentKey = key.OpenSubKey(keyVersion);
 						//get .NET Framework version value from 'Version' string value
 						string version = (string)currentKey.GetValue("Version", "");
 						//get Service Pack (SP) number from 'SP' DWORD value 
@@ -73,7 +74,7 @@ namespace Agent.SnmpService.Manager
 						string[] subkeys = currentKey.GetSubKeyNames();
 						foreach (string subKeyName in subkeys)
 						{
-							var subKey = currentKey.OpenSubKey(subKeyName);
+							using var subKey = currentKey.OpenSubKey(subKeyName);
 							version = (string)subKey.GetValue("Version", "");
 							if (version != "")
 							{

@@ -190,7 +190,8 @@ namespace Agent.SnmpService.Manager
         /// <summary>
         /// The key is Tuple.ToString of the hrDevice pair, e.g. "(1.3.6.1.2.1.25.3.1.5, Desc)".
         /// When both items are null it reads "(, )". In that case sysObjectId without its leading
-        /// dot and sysDescr are used instead, with no space after the comma.
+        /// dot (empty when the device gave none) and sysDescr are used instead, with no space after
+        /// the comma.
         /// </summary>
         private string ResolvePrinterKey(IPAddress ipAddress, string community, ObjectIdentifier sysObjectId,
             string sysDescription)
@@ -199,7 +200,7 @@ namespace Agent.SnmpService.Manager
             if (nullAsString == "(, )")
             {
                 nullAsString =
-                    $"({sysObjectId.ToStringWithoutLeadingDot()},{sysDescription})";
+                    $"({sysObjectId?.ToStringWithoutLeadingDot()},{sysDescription})";
             }
 
             return nullAsString;

@@ -23,8 +23,9 @@ namespace Agent.SnmpService.Manager
 
             var directory = Path.GetDirectoryName(configurationFileName);
 
-            // The directory is created up front so that a later Save can write the file into it.
-            if (!Directory.Exists(directory))
+            // The directory is created up front so that a later Save can write the file into it. A
+            // bare file name has no directory part and stays in the current one.
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
             {
                 Directory.CreateDirectory(directory);
             }

@@ -56,8 +56,10 @@ namespace Agent.SnmpService.Manager
                 nextTime = nextTime.Date.AddDays(1) + config.ActiveFrom.TimeOfDay;
             }
 
-            // A time already in the past restarts the calculation from now minus Frequency.
-            if (nextTime < now)
+            // A time already in the past restarts the calculation from now minus Frequency. The
+            // restart's own time is an earlier clock reading, so less than a second past counts as
+            // now and ends it.
+            if (nextTime < now.AddSeconds(-1))
             {
                 return GetNextTime(config, now - config.Frequency);
             }

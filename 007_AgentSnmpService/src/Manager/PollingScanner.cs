@@ -26,7 +26,7 @@ namespace Agent.SnmpService.Manager
 		/// GetStatusDescription for the progress text.
 		/// </summary>
 		protected string CurrentIp { get; set; }
-		protected int IpScanned { get; set; }
+		protected int IpScanned;
 		protected int IpCount { get; set; }
 		/// <summary>
 		/// Static, so it is shared by every scanner instance. Each DoWork replaces it before any
@@ -76,7 +76,7 @@ namespace Agent.SnmpService.Manager
 					{
 						// Counted when a device starts, not when it finishes, so progress runs
 						// ahead of completed work.
-						IpScanned++;
+						System.Threading.Interlocked.Increment(ref IpScanned);
 						CurrentIp = discoveredPrinter.IpAddress.ToString();
 
 						var pollResult = new PrinterPollResult(poll.Id.Value, discoveredPrinter.Id.Value, discoveredPrinter.IpAddress, discoveredPrinter.Community);

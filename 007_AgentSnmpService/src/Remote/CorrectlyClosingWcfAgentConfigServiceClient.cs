@@ -92,9 +92,10 @@ namespace Agent.SnmpService.Remote
 
         private AgentConfigServiceClient GetConnection()
         {
+            AgentConfigServiceClient configServiceClient = null;
             try
             {
-                var configServiceClient =
+                configServiceClient =
                     new AgentConfigServiceClient(CreateBinding(), GetEndpointAddress());
                 configServiceClient.Endpoint.SetMaxItemsInObjectGraph(int.MaxValue);
                 configServiceClient.Open();
@@ -102,9 +103,10 @@ namespace Agent.SnmpService.Remote
             }
             catch (Exception e)
             {
-                // When Open fails, the caller's client variable is still null. An
-                // EndpointNotFoundException from here is therefore wrapped without the endpoint
-                // address.
+                // When Open fails, the client is aborted and the caller's client variable is still
+                // null. An EndpointNotFoundException from here is therefore wrapped without the
+                // endpoint address.
+                configServiceClient?.Abort();
                 Log.Error("Error connecting to valrevel web service", e);
                 throw;
             }
@@ -147,8 +149,8 @@ namespace Agent.SnmpService.Remote
         }
 
         /// <summary>
-        /// Close runs only after the action succeeds. Any other failure, including one from Close,
-        /// aborts the client instead, because a faulted channel cannot be closed.
+        /// Close runs only after the action succeeds. Any failure, including one from Close, aborts
+        /// the client instead, because a faulted channel cannot be closed.
         /// EndpointNotFoundException is rethrown as CannotConnectToTheServerException; everything
         /// else is rethrown unchanged.
         /// </summary>
@@ -166,6 +168,7 @@ namespace Agent.SnmpService.Remote
             {
                 if (configServiceClient != null)
                 {
+                    configServiceClient.Abort();
                     throw new CannotConnectToTheServerException($"Cannot connect to {configServiceClient.Endpoint.Address}",
                     e);
                 }

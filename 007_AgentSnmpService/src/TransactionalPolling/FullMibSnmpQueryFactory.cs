@@ -155,8 +155,9 @@ namespace Agent.SnmpService.TransactionalPolling
             var resp = new GetNextRequestMessage(RequestCounter.NextId, version, community, variables)
                 .GetResponse(timeout, endpoint)
                 .Pdu();
-            // NoSuchName ends the walk; any other reply continues from its first variable.
-            var isLast = resp.ErrorStatus.ToErrorCode() == ErrorCode.NoSuchName;
+            // NoSuchName (v1) or an endOfMibView value (v2c) ends the walk; any other reply
+            // continues from its first variable.
+            var isLast = resp.ErrorStatus.ToErrorCode() == ErrorCode.NoSuchName || resp.Variables[0].Data.TypeCode == SnmpType.EndOfMibView;
             if (isLast)
                 next = null;
             else

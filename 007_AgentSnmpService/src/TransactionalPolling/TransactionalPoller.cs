@@ -146,8 +146,9 @@ namespace Agent.SnmpService.TransactionalPolling
                     }
                 }
 
-                // Wait blocks until the post completes, so a failed post surfaces here as an
-                // AggregateException. Size is always sent, even when Data is withheld.
+                // Result blocks until the post completes, so a failed post surfaces here as an
+                // AggregateException and an error status as HttpRequestException. Size is always
+                // sent, even when Data is withheld.
                 client.PostAsJsonAsync(endPoint, new TransactionalPollStatsDto
                 {
                     Id = Guid.NewGuid(),
@@ -162,7 +163,7 @@ namespace Agent.SnmpService.TransactionalPolling
                     Data = pollResult.SendMib ? vendorStats.ToString() : null,
                     Errors = pollResult.Exception?.ToString(),
                     IpAddress = pollResult.PrinterPollResult?.IpAddress.ToString()
-                }).Wait();
+                }).Result.EnsureSuccessStatusCode();
             }
         }
     }

@@ -100,8 +100,8 @@ namespace Agent.SnmpService.Manager.Discoverer
                     Log.Debug(string.Format("SendCallback sleep for {0} ms", PacketDelay.TotalMilliseconds));
                     Thread.Sleep(PacketDelay);
 
-                    // Requests go to the standard SNMP agent port 161.
-                    var ep = new IPEndPoint(ipAddress, 161);
+                    // Requests go to the discoverer's port.
+                    var ep = new IPEndPoint(ipAddress, Port);
                     var request = new SnmpDiscoveryRequest(ep, Version, Community);
                     try
                     {
@@ -224,9 +224,10 @@ namespace Agent.SnmpService.Manager.Discoverer
         }
 
         /// <summary>
-        /// One run per instance at a time. An empty address sequence returns an empty result at
-        /// once. Cancellation leaves by OperationCanceledException. The finally block always closes
-        /// the socket and clears IsRunning.
+        /// One run per instance at a time. An empty address sequence, or one whose every send
+        /// throws, returns an empty result at once. Cancellation leaves by
+        /// OperationCanceledException. The finally block always closes the socket and clears
+        /// IsRunning.
         /// </summary>
         public override BlockingDiscovererResult Discover(IEnumerable<IPAddress> addresses, CancellationToken cancellation)
         {
@@ -236,6 +237,7 @@ namespace Agent.SnmpService.Manager.Discoverer
             }
 
             IsRunning = true;
+            SendingComplete = false;
             Cancellation = cancellation;
             DiscoveryResult = new BlockingDiscovererResult();
             Socket = new UdpClient(AddressFamily.InterNetwork);
@@ -250,12 +252,13 @@ namespace Agent.SnmpService.Manager.Discoverer
                 // 200 ms. All later sends run from SendCallback.
                 if (Addresses.MoveNext())
                 {
+                    var sent = false;
                     do
                     {
                         try
                         {
                             var ip = Addresses.Current;
-                            var ep = new IPEndPoint(ip, 161);
+                            var ep = new IPEndPoint(ip, Port);
                             var request = new SnmpDiscoveryRequest(ep, Version, Community);
 
                             // SendCallback reads this stopwatch for the send-time profile.
@@ -263,6 +266,7 @@ namespace Agent.SnmpService.Manager.Discoverer
                             _packageSendTime.Start();
 
                             Socket.BeginSend(request.Bytes, request.Bytes.Length, ep, SendCallback, request);
+                            sent = true;
                             DiscoveryResult.BytesSent += request.Bytes.Length;
                             break;
                         }
@@ -274,6 +278,13 @@ namespace Agent.SnmpService.Manager.Discoverer
                         }
                     }
                     while (Addresses.MoveNext());
+                    // When every send threw, no callback follows to end the sending, and the socket
+                    // was never bound to receive.
+                    if (!sent)
+                    {
+                        SendingComplete = true;
+                        return DiscoveryResult;
+                    }
 
                     // The first send binds the socket implicitly, so receiving starts after it.
                     // Starting the receive is retried every 200 ms until it succeeds.

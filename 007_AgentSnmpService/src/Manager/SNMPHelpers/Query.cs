@@ -90,17 +90,18 @@ namespace Agent.SnmpService.Manager.SNMPHelpers
 				}
 				catch (Lextm.SharpSnmpLib.Messaging.TimeoutException)
 				{
-					// In a do-while, continue jumps to the condition; x is still true, so the same
-					// request is resent.
-					continue;
+					// A device that does not answer ends the walk with what was collected.
+					break;
 				}
 				var pdu = response.Pdu();
 
-				// Any non-zero error status throws, leaving already-collected responses
-				// unreturned.
+				// NoSuchName marks the end of the agent's MIB under v1 and ends the walk; any other
+				// non-zero error status throws.
 				var errorIndex = pdu.ErrorStatus.ToInt32();
 				var errorCode = pdu.ErrorStatus.ToErrorCode();
 
+				if (errorCode == ErrorCode.NoSuchName)
+					break;
 				if (errorIndex != 0)
 					throw new SnmpException($"SNMP Query returned error code: {errorIndex} {errorCode}");
 

@@ -58,16 +58,17 @@ public class ThreadedTasklist {
                 Log.Debug( "Closing taskmgr threads..." );
 
                 // Workers check the flag only between items, so this can block for up to a full
-                // item timeout.
-                while ( Terminating ) {
+                // item timeout. A manager thread that ended without seeing the flag cannot clear it.
+                while ( Terminating && _managerThread.IsAlive ) {
                     Thread.Sleep( 50 );
                 }
+                Terminating = false;
 
                 Log.Debug( "Closed taskmgr threads..." );
             }
         }
 
-        if ( _tasks.OnListTerminated != null ) {
+        if ( _tasks?.OnListTerminated != null ) {
             Log.Debug( "onTerminated()..." );
             _tasks.OnListTerminated();
         }
@@ -99,6 +100,9 @@ public class ThreadedTasklist {
             }
 
             WaitHandle.WaitAll( _resetEvents );
+            foreach ( var resetEvent in _resetEvents ) {
+                resetEvent.Dispose();
+            }
             _iter = null;
 
             Log.Info( "Finished running tasklist" );
