@@ -20,7 +20,8 @@ namespace Agent.ControlPanel.Branding
             // Returns null if the resource name is not found, and the decoder then fails.
             using (var iconStream = assembly.GetManifestResourceStream(resourceName))
             {
-                var iconDecoder = new IconBitmapDecoder(iconStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                // OnLoad reads the whole image now, as the stream is closed before the frame is used.
+                var iconDecoder = new IconBitmapDecoder(iconStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                 // Takes the last frame, treated here as the highest resolution; an icon with no
                 // frames would throw here.
                 return iconDecoder.Frames[iconDecoder.Frames.Count - 1];

@@ -14,8 +14,9 @@ namespace Agent.ControlPanel.Services
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // Parse throws FormatException on malformed text.
-            return IPAddress.Parse(serializer.Deserialize<string>(reader));
+            // A null value gives a null address; Parse throws FormatException on malformed text.
+            var text = serializer.Deserialize<string>(reader);
+            return text == null ? null : IPAddress.Parse(text);
         }
 
         public override bool CanConvert(Type objectType)

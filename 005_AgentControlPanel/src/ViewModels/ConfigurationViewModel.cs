@@ -341,7 +341,7 @@ namespace Agent.ControlPanel.ViewModels
             var cts = this._cancellationTokenSource;
             if (cts != null)
                 cts.Cancel();
-            cts = new CancellationTokenSource();
+            cts = this._cancellationTokenSource = new CancellationTokenSource();
             // Taking a fresh id marks this as the newest lookup. After each await, a mismatch
             // means a newer call has taken over, and only that call may update the state.
             var request = _currentRequest = Guid.NewGuid();
@@ -517,7 +517,13 @@ namespace Agent.ControlPanel.ViewModels
                         if (this._reporting.HasUnsentReports()
                             && this._originalLocationInfo != null)
                         {
-                            if (MessageBox.Show(string.Format(Resources.UnsentReportDoYouWantToSend, this._originalLocationInfo.Name, this._originalLocationInfo.CompanyName), Resources.YouHaveAnUnsentReport, MessageBoxButton.YesNoCancel, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                            var answer = MessageBox.Show(string.Format(Resources.UnsentReportDoYouWantToSend, this._originalLocationInfo.Name, this._originalLocationInfo.CompanyName), Resources.YouHaveAnUnsentReport, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
+                            // Cancel leaves without saving and without closing, as No does below.
+                            if (answer == MessageBoxResult.Cancel)
+                            {
+                                return;
+                            }
+                            if (answer == MessageBoxResult.Yes)
                             {
                                 this._reporting.TriggerReportSending(true);
                             }

@@ -90,8 +90,13 @@ namespace Agent.ControlPanel.ViewModels
 
         private void SaveSelectedIpRange()
         {
-            // CommitChanges returns None when validation fails. The selection then stays as it was
-            // and the editor keeps its input.
+            // With no range selected or created there is nothing to save. CommitChanges returns
+            // None when validation fails. The selection then stays as it was and the editor keeps
+            // its input.
+            if (CurrentlyEditedIpRange == null)
+            {
+                return;
+            }
             var result = CurrentlyEditedIpRange.CommitChanges(IpRanges);
             if (result.HasValue)
             {
@@ -110,6 +115,8 @@ namespace Agent.ControlPanel.ViewModels
             {
                 IpRanges.Remove(SelectedIpRange);
                 SelectedIpRange = null;
+                // The removed range's editor goes too, so a later Save cannot bring it back.
+                CurrentlyEditedIpRange = null;
             }
         }
     }

@@ -225,15 +225,17 @@ namespace Agent.ControlPanel.ViewModels
         public void DiscoveryStarted(DateTime startedAt)
         {
             IsDiscovering = true;
+            PreviousDiscoveryAt = FormatDate(startedAt);
         }
 
         /// <summary>
-        /// nextDiscoveryAt is ignored, so NextDiscoveryAt and PreviousDiscoveryAt are not updated
-        /// by any of the discovery callbacks.
+        /// The start time becomes PreviousDiscoveryAt and nextDiscoveryAt NextDiscoveryAt, formatted
+        /// like the report times.
         /// </summary>
         public void DiscoveryEnded(DateTime nextDiscoveryAt, int discoveredDevices)
         {
             IsDiscovering = false;
+            NextDiscoveryAt = FormatDate(nextDiscoveryAt);
             DiscoveredDevices = discoveredDevices;
         }
 
