@@ -45,7 +45,17 @@ namespace Agent.AutoUpdater
             client.DownloadProgressChanged += progressHandler;
 
             var completionSource = new TaskCompletionSource<string>();
-            client.DownloadFileAsync(address, fileName, completionSource);
+            try
+            {
+                client.DownloadFileAsync(address, fileName, completionSource);
+            }
+            catch
+            {
+                // A download that never starts never completes, so its handlers go now.
+                client.DownloadFileCompleted -= handler;
+                client.DownloadProgressChanged -= progressHandler;
+                throw;
+            }
             return completionSource.Task;
         }
     }
