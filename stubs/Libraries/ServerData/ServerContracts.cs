@@ -1,5 +1,5 @@
 // Stand-in for the server's contract library (Server.Data, Server.Data.Dto, Server.Data.PollTasks;
-// not served): the data contracts that 008's IAgentConfigService names, with the members the agent
+// not served): the data contracts that Shared's IAgentConfigService names, with the members the agent
 // reads. Written for this project from the agent's uses.
 using System;
 using System.Collections.Generic;
