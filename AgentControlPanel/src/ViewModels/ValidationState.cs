@@ -35,7 +35,7 @@ namespace Agent.ControlPanel.ViewModels
             get { return string.Join(Environment.NewLine, _validationErrors.Where(x => !string.IsNullOrEmpty(x.Value)).Select(x => x.Value)); }
         }
 
-        public int ValidPropertiesCount
+        public int InvalidPropertiesCount
         {
             get { return _validationErrors.Count(x => !string.IsNullOrEmpty(x.Value)); }
         }
@@ -91,7 +91,7 @@ namespace Agent.ControlPanel.ViewModels
             }
 
             _onPropertyChanged("Error");
-            _onPropertyChanged("ValidPropertiesCount");
+            _onPropertyChanged("InvalidPropertiesCount");
 
             // The setter notifies even when the value is unchanged.
             IsValid = _validationErrors.Count == 0;
@@ -122,7 +122,7 @@ namespace Agent.ControlPanel.ViewModels
         /// </summary>
         public void ValidationExceptionsChanged(int count)
         {
-            _onPropertyChanged("ValidPropertiesCount");
+            _onPropertyChanged("InvalidPropertiesCount");
         }
 
         public bool IsValid
