@@ -15,7 +15,7 @@ public class Program
     [STAThread]
     public static void Main(string[] args)
     {
-        var buildPath =
+        var dataPath =
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), AppName);
         var features = new List<Feature>();
         // "/setup" matches in any letter case, but "--standalone" below must match exactly.
@@ -44,7 +44,7 @@ public class Program
         }
 
         var featureProfile = new SimpleFeatureProfile(features.ToArray());
-        App.StartApplication(featureProfile, buildPath, new WpfResources(),
+        App.StartApplication(featureProfile, dataPath, new WpfResources(),
             new LegacyBranding(featureProfile.HasFeature(Features.Standalone)));
     }
 }
