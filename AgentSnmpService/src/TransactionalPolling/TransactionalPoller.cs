@@ -39,15 +39,15 @@ namespace Agent.SnmpService.TransactionalPolling
         {
             TransactionalPollResult transactionalPollResult = new TransactionalPollResult();
             // Taken before Poll so that StartedAt to FinishedAt spans the whole walk.
-            DateTime dateTimeUtc1 = DateTime.UtcNow;
+            DateTime startedAt = DateTime.UtcNow;
 
             try
             {
                 transactionalPollResult = Poll(poll, printer, modelDescriptor, events, pollTable,
                     vendors, macAddressResolver, snmpChannelFactory);
-                DateTime dateTimeUtc2 = DateTime.UtcNow;
-                transactionalPollResult.StartedAt = dateTimeUtc1;
-                transactionalPollResult.FinishedAt = dateTimeUtc2;
+                DateTime finishedAt = DateTime.UtcNow;
+                transactionalPollResult.StartedAt = startedAt;
+                transactionalPollResult.FinishedAt = finishedAt;
                 transactionalPollResult.LocationId = pollingConfiguration.LocationConfig.Identifier;
                 transactionalPollResult.AccountId = environmentSettings.AccountId;
                 // SendMib is true only when the printer's IP string appears in the location's
@@ -59,7 +59,7 @@ namespace Agent.SnmpService.TransactionalPolling
                 // If Poll returned and a stamping step threw, its result is kept, but its
                 // Exception is overwritten and later fields stay at their defaults.
                 transactionalPollResult.Exception = e;
-                transactionalPollResult.StartedAt = dateTimeUtc1;
+                transactionalPollResult.StartedAt = startedAt;
                 transactionalPollResult.FinishedAt = DateTime.UtcNow;
             }
 
