@@ -84,8 +84,8 @@ namespace Agent.SnmpService.TransactionalPolling
             var seed = new Variable(table);
             var next = seed;
             // Item1 counts only variables under table.1.1, while the list gets every variable.
-            var prefix = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}.1.1.", table);
-            var prefix2 = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}.", table);
+            var rowPrefix = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}.1.1.", table);
+            var subtreePrefix = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}.", table);
 
             Exception exc = null;
             try
@@ -105,12 +105,12 @@ namespace Agent.SnmpService.TransactionalPolling
                         continue;
 
                     if (mode == WalkMode.WithinSubtree)
-                        if (!tmp.Id.ToString().StartsWith(prefix2, StringComparison.Ordinal))
+                        if (!tmp.Id.ToString().StartsWith(subtreePrefix, StringComparison.Ordinal))
                             break;
 
                     list.Add(tmp);
 
-                    if (tmp.Id.ToString().StartsWith(prefix, StringComparison.Ordinal))
+                    if (tmp.Id.ToString().StartsWith(rowPrefix, StringComparison.Ordinal))
                         ++result;
                 }
                 while (HasNextFailsafe(version, endpoint, community, tmp, timeout, out next));
