@@ -67,13 +67,13 @@ namespace Agent.SnmpService.Manager
 				Log.Info(string.Format("Discovery took {0}", result));
 			}))
 			{
-				var profiler = DoRunScan(cancellation);
+				var scanResult = DoRunScan(cancellation);
 
-				discoveryProfiler.Devices.AddSample(profiler.DeviceCount);
-				discoveryProfiler.PacketsSent.AddSample(profiler.PacketsSent);
-				discoveryProfiler.PacketsReceived.AddSample(profiler.PacketsReceived);
-				discoveryProfiler.BytesSent.AddSample(profiler.BytesSent);
-				discoveryProfiler.BytesReceived.AddSample(profiler.BytesReceived);
+				discoveryProfiler.Devices.AddSample(scanResult.DeviceCount);
+				discoveryProfiler.PacketsSent.AddSample(scanResult.PacketsSent);
+				discoveryProfiler.PacketsReceived.AddSample(scanResult.PacketsReceived);
+				discoveryProfiler.BytesSent.AddSample(scanResult.BytesSent);
+				discoveryProfiler.BytesReceived.AddSample(scanResult.BytesReceived);
 			}
 		}
 
