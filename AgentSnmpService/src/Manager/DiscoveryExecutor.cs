@@ -136,7 +136,7 @@ namespace Agent.SnmpService.Manager
 						workerBatch = 512;
 						break;
 					case ThroughputUsage.High:
-						workerCount = 4;
+						workerCount = DefaultWorkerCount;
 						packetDelay = TimeSpan.FromMilliseconds(5);
 						workerBatch = DefaultWorkerBatch;
 						break;
