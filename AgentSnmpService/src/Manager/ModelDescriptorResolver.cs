@@ -196,14 +196,14 @@ namespace Agent.SnmpService.Manager
         private string ResolvePrinterKey(IPAddress ipAddress, string community, ObjectIdentifier sysObjectId,
             string sysDescription)
         {
-            var nullAsString = GetDeviceIdAndDesc(ipAddress, community).ToString();
-            if (nullAsString == "(, )")
+            var printerKey = GetDeviceIdAndDesc(ipAddress, community).ToString();
+            if (printerKey == "(, )")
             {
-                nullAsString =
+                printerKey =
                     $"({sysObjectId?.ToStringWithoutLeadingDot()},{sysDescription})";
             }
 
-            return nullAsString;
+            return printerKey;
         }
 
         /// <summary>
