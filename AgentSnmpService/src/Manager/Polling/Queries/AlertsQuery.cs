@@ -230,11 +230,11 @@ namespace Agent.SnmpService.Manager.Polling.Queries
             try
             {
                 var response = query.Query(AlertGroup);
-                var alerSeverityLevel = response.Pdu().Variables[0].Data;
-                int alerSeverityLevelInt = ((Integer32)alerSeverityLevel).ToInt32();
+                var alertGroup = response.Pdu().Variables[0].Data;
+                int alertGroupInt = ((Integer32)alertGroup).ToInt32();
                 _eventLog.EventSuccess("AlertGroup", type: "System", id: AlertGroup,
-                    text: $"Value is {alerSeverityLevelInt}");
-                return alerSeverityLevelInt;
+                    text: $"Value is {alertGroupInt}");
+                return alertGroupInt;
             }
             catch (Exception ex)
             {
