@@ -717,7 +717,7 @@ namespace Agent.Data.CollectedData
 		/// A new result of one poll of one printer; lists start empty, Alerts stays null.
 		/// </summary>
 		public PrinterPollResult (long pollId, long discoveredPrinterId, IPAddress ipAddress, string community)
-			: this (pollId, (long?) discoveredPrinterId)
+			: this (pollId, discoveredPrinterId)
 		{
 			IpAddress = ipAddress;
 			Community = community;
