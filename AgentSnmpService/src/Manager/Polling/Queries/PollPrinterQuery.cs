@@ -468,7 +468,7 @@ namespace Agent.SnmpService.Manager.Polling.Queries
 
                 List<long> tonerTypes = new List<long> {3L, 5L, 6L, 7L,21L};
                 // Counts supplies whose Type is in the list above.
-                var tonerCount = printer.Supplies.Count(sup => tonerTypes.Contains((long)sup.Type));
+                var tonerCount = printer.Supplies.Count(sup => tonerTypes.Contains(sup.Type));
                 
                 Log.Debug($"Colorants from 2 sources : model: {printer.Model}, colorants from mib: {colorantCount}, colorants from supply: {tonerCount}");
 
