@@ -29,17 +29,17 @@ namespace Agent.SnmpService.Manager
                 return pollTable;
             }
 
-            var firstOrDefault = _underlying.GetPollTableFor(modelDescriptor, agentVersion);
+            var underlyingTable = _underlying.GetPollTableFor(modelDescriptor, agentVersion);
             // MemoryCache rejects null values, so a null table from the underlying source is
             // returned uncached. If another caller added the key first, Add keeps that entry and
             // this caller still returns its own table.
-            if (firstOrDefault != null)
-                _cache.Add(modelDescriptor.PrinterKey, firstOrDefault, new CacheItemPolicy
+            if (underlyingTable != null)
+                _cache.Add(modelDescriptor.PrinterKey, underlyingTable, new CacheItemPolicy
                 {
                     AbsoluteExpiration = System.DateTimeOffset.Now.AddMilliseconds(_expiration)
                 });
 
-            return firstOrDefault;
+            return underlyingTable;
         }
     }
 }
